@@ -1,0 +1,7 @@
+namespace DevilLink2.Gameplay
+{
+    /// <summary>
+    /// Kinds of consumable item the player holds.
+    /// </summary>
+    public enum ItemType { Hint, Shuffle, Time }
+}
