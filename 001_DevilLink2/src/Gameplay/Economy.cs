@@ -56,9 +56,9 @@ namespace DevilLink2.Gameplay
         public DailyCheckInService(PlayerEconomy economy, IUtcClock clock = null) { this.economy = economy ?? throw new ArgumentNullException(nameof(economy)); this.clock = clock ?? economy.UtcClock; }
         /// <summary>
         /// Compares UTC calendar dates. A later day is claimable, the same day is already claimed,
-        /// and an earlier one (clock behind the last claim) is too short an interval.
+        /// and an earlier one (clock behind the last claim) is a clock rolled back.
         /// </summary>
-        RewardStatus Available(DateTime today) { DateTime? last = economy.Rewards.LastCheckInDateUtc; return last == null || today > last.Value ? RewardStatus.Success : today == last.Value ? RewardStatus.DailyAlreadyClaimed : RewardStatus.DailyIntervalTooShort; }
+        RewardStatus Available(DateTime today) { DateTime? last = economy.Rewards.LastCheckInDateUtc; return last == null || today > last.Value ? RewardStatus.Success : today == last.Value ? RewardStatus.AlreadyClaimed : RewardStatus.ClockRolledBack; }
         /// <summary>
         /// Reward capacity is checked only when the date allows a claim. Any exception is reported
         /// as OperationFailed instead of thrown.

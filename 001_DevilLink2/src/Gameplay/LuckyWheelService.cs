@@ -36,7 +36,7 @@ namespace DevilLink2.Gameplay
             bool rollback = last != null && today < last.Value;
             // A usable free spin or ticket always wins. ClockRolledBack is reported only when
             // neither exists, so tickets stay usable after a rollback.
-            return new WheelStatus(free, rollback, economy.SpinTickets, free || economy.SpinTickets > 0 ? RewardStatus.Success : (rollback ? RewardStatus.ClockRolledBack : RewardStatus.NoSpinsAvailable));
+            return new WheelStatus(free, rollback, economy.SpinTickets, free || economy.SpinTickets > 0 ? RewardStatus.Success : (rollback ? RewardStatus.ClockRolledBack : RewardStatus.InsufficientTickets));
         }
 
         /// <summary>Returns current wheel availability from one consistent attempt.</summary>

@@ -129,10 +129,10 @@ namespace DevilLink2.Persistence
             data.ClassicProgress=Clamp(data.ClassicProgress); data.TimeAttackProgress=Clamp(data.TimeAttackProgress);data.ZenProgress=Clamp(data.ZenProgress);
             data.HintCount=Math.Max(0,data.HintCount);data.ShuffleCount=Math.Max(0,data.ShuffleCount);data.TimeCount=Math.Max(0,data.TimeCount);
             var ids=new HashSet<Guid>();
-            // ShopSpend must be negative and every other category positive. long.MinValue is
+            // ShopPurchase must be negative and every other category positive. long.MinValue is
             // excluded because it has no positive counterpart. After sorting newest first, only
             // the newest entry for each Id survives.
-            var entries=data.CoinLedger.Where(t=>t!=null&&t.Id!=Guid.Empty&&t.Delta!=0&&t.Delta!=long.MinValue&&Enum.IsDefined(typeof(CoinCategory),t.Category)&&t.TimestampUtc!=DateTimeOffset.MinValue&&(t.Category==(int)CoinCategory.ShopSpend?t.Delta<0:t.Delta>0)).OrderByDescending(t=>t.TimestampUtc).Where(t=>ids.Add(t.Id)).ToList();
+            var entries=data.CoinLedger.Where(t=>t!=null&&t.Id!=Guid.Empty&&t.Delta!=0&&t.Delta!=long.MinValue&&Enum.IsDefined(typeof(CoinCategory),t.Category)&&t.TimestampUtc!=DateTimeOffset.MinValue&&(t.Category==(int)CoinCategory.ShopPurchase?t.Delta<0:t.Delta>0)).OrderByDescending(t=>t.TimestampUtc).Where(t=>ids.Add(t.Id)).ToList();
             data.CoinLedger=entries.Take(200).ToList();
             // These entries are copies made by Copy, so the caller's SaveData is not modified.
             foreach(var t in data.CoinLedger){t.TimestampUtc=t.TimestampUtc.ToUniversalTime();t.Description=t.Description??string.Empty;}
@@ -296,7 +296,7 @@ namespace DevilLink2.Persistence
         private void OnSettled(GameFlowController source,GameResult result)
         {
             // Only the still-current flow and one session id may commit rewards, even if duplicate events arrive.
-            if(!(!disposed&&source==ActiveFlow&&result.Outcome==PuzzleOutcome.Victory&&result.IsSettled&&result.SessionId==source.Runtime.Session.Id)||!handledVictories.Add(result.SessionId))return;
+            if(!(!disposed&&source==ActiveFlow&&result.Outcome==GameOutcome.Victory&&result.IsSettled&&result.SessionId==source.Runtime.Session.Id)||!handledVictories.Add(result.SessionId))return;
             QueueSnapshot();
         }
         private void OnPlayerChanged(PlayerChangeKind kind)
