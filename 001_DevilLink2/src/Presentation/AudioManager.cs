@@ -297,4 +297,94 @@ namespace DevilLink2.Presentation
         }
         public void Clear() { foreach (Voice item in voices) item.Active = false; }
     }
+
+    /// <summary>
+    /// AudioSources on a child of the owner: two music channels crossfaded through AudioCrossfade,
+    /// and one source per AudioVoicePolicy slot for effects at the effect volume times the cue's
+    /// gain, VoiceScale and Headroom. Outside play mode nothing starts.
+    /// </summary>
+    public sealed class UnityAudioOutput : IAudioOutput, ICalibratedAudioOutput
+    {
+        public const float FadeSeconds = 0.6f;
+        readonly GameObject root;
+        readonly AudioSource[] music = new AudioSource[2], voices = new AudioSource[AudioVoicePolicy.Slots];
+        readonly AudioVoicePolicy policy = new AudioVoicePolicy();
+        readonly AudioCrossfade fade = new AudioCrossfade();
+        readonly bool[] started = new bool[AudioVoicePolicy.Slots];
+        readonly bool isPlaying;
+        int channel = 1;
+        double fadeStart = double.NegativeInfinity, lastTick;
+        float musicVolume, sfxVolume, scale = 1f;
+
+        public UnityAudioOutput(Transform owner, bool isPlaying)
+        {
+            this.isPlaying = isPlaying;
+            root = new GameObject("AudioOutput");
+            root.transform.SetParent(owner, false);
+            for (int i = 0; i < music.Length; i++) { music[i] = root.AddComponent<AudioSource>(); music[i].playOnAwake = false; music[i].loop = true; music[i].volume = 0f; }
+            for (int i = 0; i < voices.Length; i++) { voices[i] = root.AddComponent<AudioSource>(); voices[i].playOnAwake = false; }
+            lastTick = Now;
+        }
+        // Real time, so fades and voices keep running while Time.timeScale is 0.
+        static double Now => Time.realtimeSinceStartupAsDouble;
+        public AudioSource MusicSource(int index) => music[index];
+        public AudioSource VoiceSource(int slot) => voices[slot];
+
+        /// <summary>The other channel takes the clip and fades in; a null clip fades both out.</summary>
+        public void SwitchMusic(AudioClip clip)
+        {
+            channel = 1 - channel;
+            if (clip && isPlaying) { music[channel].clip = clip; music[channel].Play(); }
+            fade.Begin(channel, clip && isPlaying); fadeStart = Now; Apply();
+        }
+        public void SetMusicVolume(float volume) { musicVolume = Mathf.Clamp01(volume); Apply(); }
+        public void SetSfxVolume(float volume) { sfxVolume = Mathf.Clamp01(volume); Apply(); }
+        /// <summary>The plain path: any free voice at the effect volume, outside the cue policy.</summary>
+        public void PlayEffect(AudioClip clip)
+        {
+            if (!isPlaying || !clip) return;
+            for (int i = 0; i < voices.Length; i++)
+                if (!started[i] && !voices[i].isPlaying) { voices[i].clip = clip; voices[i].volume = sfxVolume; voices[i].Play(); return; }
+        }
+        public bool TryPlayEffect(AudioClip clip, AudioCue cue, float gain)
+        {
+            if (!isPlaying || !clip || sfxVolume <= 0f) return false;
+            if (!policy.TryStart(cue, gain, Now, clip.length, out int slot)) return false;
+            // A new voice lowers the scale at once; Tick lets it recover.
+            scale = AudioMixCalibration.Recover(scale, AudioMixCalibration.VoiceScale(policy.GainSum), 0f);
+            voices[slot].Stop(); voices[slot].clip = clip; started[slot] = true; Apply(); voices[slot].Play();
+            return true;
+        }
+        public void Tick()
+        {
+            double now = Now; float elapsed = (float)(now - lastTick); lastTick = now;
+            policy.Expire(now);
+            // A voice the policy has expired is stopped.
+            for (int i = 0; i < voices.Length; i++) if (started[i] && policy.GainAt(i) <= 0f) { started[i] = false; voices[i].Stop(); }
+            scale = AudioMixCalibration.Recover(scale, AudioMixCalibration.VoiceScale(policy.GainSum), elapsed);
+            float progress = (float)((now - fadeStart) / FadeSeconds);
+            fade.Advance(progress);
+            // A channel faded out completely is stopped.
+            if (progress >= 1f) for (int i = 0; i < music.Length; i++) if ((i == 0 ? fade.First : fade.Second) <= 0f && music[i].isPlaying) music[i].Stop();
+            Apply();
+        }
+        void Apply()
+        {
+            float effects = sfxVolume * policy.GainSum * scale, headroom = AudioMixCalibration.Headroom(musicVolume, effects);
+            music[0].volume = fade.First * musicVolume * headroom; music[1].volume = fade.Second * musicVolume * headroom;
+            for (int i = 0; i < voices.Length; i++) if (policy.GainAt(i) > 0f) voices[i].volume = sfxVolume * policy.GainAt(i) * scale * headroom;
+        }
+        public void StopEffects() { policy.Clear(); Array.Clear(started, 0, started.Length); foreach (var voice in voices) voice.Stop(); scale = 1f; Apply(); }
+        public void StopAll()
+        {
+            StopEffects(); fade.Clear(); fadeStart = double.NegativeInfinity;
+            foreach (var source in music) { source.Stop(); source.volume = 0f; }
+        }
+        public void Dispose()
+        {
+            StopAll();
+            if (!root) return;
+            if (Application.isPlaying) UnityEngine.Object.Destroy(root); else UnityEngine.Object.DestroyImmediate(root);
+        }
+    }
 }

@@ -1,6 +1,5 @@
 namespace DevilLink2.UI {
     using System.Linq;
-    using DevilLink2.Content;
     using UnityEngine;
     using UnityEngine.UI;
 
@@ -17,10 +16,10 @@ namespace DevilLink2.UI {
         /// </summary>
         public static GameplayControlsLayout Install(GameHUD hud,Button shop){ var existing=hud.GetComponent<GameplayControlsLayout>();if(existing)return existing;
             var c=hud.gameObject.AddComponent<GameplayControlsLayout>(); var lobby=hud.transform.Find("Lobby").GetComponent<Button>(); var lobbyText=lobby.GetComponentInChildren<Text>(true);
-            lobbyText.text="LOBBY"; UIBuilder.Place(lobby.transform,12,8,86,44); var lobbyArt=lobby.transform.Find("UI11BButton") as RectTransform;
+            lobbyText.text="LOBBY"; UIBuilder.Place((RectTransform)lobby.transform,12,8,86,44); var lobbyArt=lobby.transform.Find("UI11BButton") as RectTransform;
             if(lobbyArt)UIBuilder.Place(lobbyArt,9,0,68,40); IconOnly(lobby,lobbyText);
             var shoppingText=shop.GetComponentInChildren<Text>(true); Pair(shop,shoppingText,27,22,8,42); CardFace(shop);
-            var pause=hud.PauseButton;UIBuilder.Place(pause.transform,332,8,86,44);var pauseText=pause.GetComponentInChildren<Text>(true);pauseText.text="PAUSE";
+            var pause=hud.PauseButton;UIBuilder.Place((RectTransform)pause.transform,332,8,86,44);var pauseText=pause.GetComponentInChildren<Text>(true);pauseText.text="PAUSE";
             pauseText.enabled=false;pauseText.fontSize=10;IconOnly(pause,pauseText);
             // The frame art is taken to be the sibling just before the mode label. It is restyled
             // only when that sibling is named UI11BArt.
@@ -129,8 +128,8 @@ namespace DevilLink2.UI {
         /// </summary>
         internal static void Functional(UIManager ui){foreach(var s in FunctionalScreensVisuals.Screens(ui)){var card=s.transform.Find(s==ui.Profile||s==ui.Settings||s==ui.Help?"Border":"Card") as RectTransform;if(!card)continue;
             var title=card.GetComponentsInChildren<Text>(true).FirstOrDefault(t=>t.name=="Title"&&t.transform.parent.name=="Face");var close=card.GetComponentsInChildren<Button>(true).FirstOrDefault(b=>b.name=="Close");
-            // Any screen not matched here, Help included, gets the Info style.
-            var kind=s==ui.Daily?PopupKind.Daily:s==ui.Wheel?PopupKind.Wheel:s==ui.Shop?PopupKind.Shop:s==ui.Profile?PopupKind.Profile:s==ui.Settings?PopupKind.Settings:PopupKind.Info;if(title)PopupLayout.Install(card,title,close,kind);}}
+            // Any screen not matched here, Help included, gets the Help style.
+            var kind=s==ui.Daily?PopupKind.Daily:s==ui.Wheel?PopupKind.Wheel:s==ui.Shop?PopupKind.Shop:s==ui.Profile?PopupKind.Profile:s==ui.Settings?PopupKind.Settings:PopupKind.Help;if(title)PopupLayout.Install(card,title,close,kind);}}
         internal static void Flow(GameHUD hud){
             var pause=hud.Pause.transform.Find("Card") as RectTransform;var title=pause.GetComponentsInChildren<Text>(true).FirstOrDefault(t=>t.name=="Heading");if(title)PopupLayout.Install(pause,title,null,PopupKind.Pause);
             PopupLayout.Install(hud.Result.transform.Find("Card") as RectTransform,hud.Result.Heading,null,PopupKind.Result);

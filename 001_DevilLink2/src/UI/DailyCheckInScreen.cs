@@ -131,7 +131,7 @@ namespace DevilLink2.UI
             try
             {
                 RewardResult result = player.CheckIn.TryClaimDailyReward(operationId);
-                if (result.Succeeded) AudioManager.Sound(AudioCue.GoodFeedback, "daily:" + operationId);
+                if (result.Succeeded) AudioManager.Sound(AudioCue.Daily_Claim, "daily:" + operationId);
                 // Runs with claiming still true, so the button stays off and the feedback text is
                 // left for the next line.
                 Refresh();

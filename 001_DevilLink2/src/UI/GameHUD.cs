@@ -213,7 +213,7 @@ namespace DevilLink2.UI
             if (flow.State == GameFlowState.Paused) { ClearFeedbackVisuals(); Pause.Show(); }
             else Pause.SetVisible(false);
             // Returning to the welcome screen or abandoning removes any leftover result screen.
-            if (flow.State == GameFlowState.WelcomeReady || flow.State == GameFlowState.Abandoned) { ClearFeedbackVisuals(); Result.Clear(); }
+            if (flow.State == GameFlowState.Ready || flow.State == GameFlowState.Abandoned) { ClearFeedbackVisuals(); Result.Clear(); }
             Refresh();
         }
 
@@ -225,7 +225,7 @@ namespace DevilLink2.UI
             // screen.
             if (flow == null || runtime == null || result == null || (flow.State != GameFlowState.Victory && flow.State != GameFlowState.Defeat) || result.SessionId != runtime.Session.Id || !ReferenceEquals(flow.Result, result) || (Result.Data?.SessionId == result.SessionId)) return;
             AudioManager.Sound(result.Outcome == GameOutcome.Victory ? AudioCue.Victory : AudioCue.Defeat, "result:" + result.SessionId);
-            if (result.Outcome == GameOutcome.Victory) AudioManager.Sound(AudioCue.Coin_Earn, "coin:" + result.SessionId);
+            if (result.Outcome == GameOutcome.Victory) AudioManager.Sound(AudioCue.Coin_Reward, "coin:" + result.SessionId);
             ClearFeedbackVisuals(); Pause.SetVisible(false); Result.Present(result); Refresh();
         }
 

@@ -30,7 +30,7 @@ namespace DevilLink2.UI
         private Rect lastSafe;
         public PopupSize Size => kind == PopupKind.Daily || kind == PopupKind.Wheel || kind == PopupKind.Shop || kind == PopupKind.Help
             ? PopupSize.Large
-            : PopupSize.Standard;
+            : PopupSize.Compact;
         public Vector2 CurrentSize => card ? card.rect.size : Vector2.zero;
         public bool IsBodyScrollable => scroll && scroll.vertical;
 

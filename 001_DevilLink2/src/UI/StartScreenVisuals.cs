@@ -177,11 +177,12 @@ public sealed partial class StartScreenVisuals : MonoBehaviour {
   // Overlay canvases need a null camera for screen-to-local conversion.
   var camera = canvas && canvas.renderMode != RenderMode.ScreenSpaceOverlay
    ? canvas.worldCamera : null;
+  Vector2 low = default, high = default;
   bool hasInsetX = Screen.width > 0 && Screen.height > 0 &&
    RectTransformUtility.ScreenPointToLocalPointInRectangle(
-    parent, Screen.safeArea.min, camera, out var low) &&
+    parent, Screen.safeArea.min, camera, out low) &&
    RectTransformUtility.ScreenPointToLocalPointInRectangle(
-    parent, Screen.safeArea.max, camera, out var high);
+    parent, Screen.safeArea.max, camera, out high);
   // An outer phone notch/control inset may tighten the border frame.
   if (hasInsetX) {
    var safe = Rect.MinMaxRect(Mathf.Max(bounds.xMin, low.x),
@@ -191,6 +192,38 @@ public sealed partial class StartScreenVisuals : MonoBehaviour {
    if (safe.width > 0f && safe.height > 0f) bounds = safe;
    }
   return bounds;
+ }
+ /// <summary>
+ /// Fits the portal stage into AvailableBounds() and derives the opening's centre and diameter
+ /// (in the stage's top-left space, as Animate reads them) from the frame's fixed fractions. The
+ /// work is skipped while the bounds are unchanged, unless forced.
+ /// </summary>
+ void Layout(bool force) {
+  if (!ready) return;
+  var bounds = AvailableBounds();
+  if (!force && bounds == lastBounds) return;
+  lastBounds = bounds;
+  // The stage shrinks uniformly when the bounds are smaller than the 430 × 932 design, and keeps
+  // its authored centre 9 units below the middle of the bounds.
+  float scale = Mathf.Min(1f, Mathf.Min(bounds.width / DesignWidth, bounds.height / 932f));
+  Vector2 middle = root.InverseTransformPoint(root.parent.TransformPoint(bounds.center));
+  float width = 340f * scale, height = 430f * scale;
+  Center(portal, middle.x - root.rect.xMin, root.rect.yMax - middle.y + 9f * scale, width, height);
+  portalDiameter = width * OpeningDiameter;
+  portalCenter = new Vector2(width * OpeningX, height * OpeningY);
+  Center(vortex.rectTransform, portalCenter.x, portalCenter.y, portalDiameter, portalDiameter);
+  Center(runes.rectTransform, portalCenter.x, portalCenter.y, portalDiameter * 1.06f, portalDiameter * 1.06f);
+  Center(aura.rectTransform, portalCenter.x, portalCenter.y, portalDiameter * 1.6f, portalDiameter * 1.6f);
+  // The crystal glows sit on the rim at the four diagonals.
+  for (int i = 0; i < crystalGlows.Length; i++) {
+   float angle = Mathf.PI * (.25f + .5f * i);
+   Center(crystalGlows[i].rectTransform, portalCenter.x + Mathf.Cos(angle) * portalDiameter * .55f,
+    portalCenter.y - Mathf.Sin(angle) * portalDiameter * .55f, portalDiameter * .3f, portalDiameter * .3f);
+  }
+  // The START art is scaled so that its button region (StartArtBounds) covers the start frame.
+  var frame = startVisual.rect;
+  float artWidth = frame.width / StartArtBounds.width, artHeight = frame.height / StartArtBounds.height;
+  UIBuilder.Place(startArt.rectTransform, -StartArtBounds.x * artWidth, -StartArtBounds.y * artHeight, artWidth, artHeight);
  }
  void Animate() {
   if (!ready) return;

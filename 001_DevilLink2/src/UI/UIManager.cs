@@ -464,8 +464,8 @@ namespace DevilLink2.UI
                 // Item sounds play only for ItemUsed changes where a count fell. Gains are silent
                 // but still update the snapshot.
                 if (kind == PlayerChangeKind.ItemUsed && current < lastInventory[i])
-                    AudioManager.Sound(i == (int)ItemType.Axe ? AudioCue.Item_Hammer_Use
-                        : i == (int)ItemType.Bomb ? AudioCue.Item_Bomb_Use : AudioCue.Item_Shuffle_Use);
+                    AudioManager.Sound(i == (int)ItemType.Hint ? AudioCue.Item_Hint
+                        : i == (int)ItemType.Time ? AudioCue.Item_Time : AudioCue.Item_Shuffle);
                 lastInventory[i] = current;
             }
             RefreshLobby();

@@ -93,7 +93,7 @@ namespace DevilLink2.UI
             // Input state is applied before deactivation, and OnDisable then clears it again.
             gameObject.SetActive(visible);
             // Sound plays only on an actual change, and only on objects with an Image.
-            if (!bootstrap && changed && GetComponent<UnityEngine.UI.Image>()) DevilLink2.Presentation.AudioManager.Sound(visible ? DevilLink2.Presentation.AudioCue.Popup_Open : DevilLink2.Presentation.AudioCue.Popup_Close);
+            if (!bootstrap && changed && GetComponent<UnityEngine.UI.Image>()) DevilLink2.Presentation.AudioManager.Sound(visible ? DevilLink2.Presentation.AudioCue.UI_Open : DevilLink2.Presentation.AudioCue.UI_Close);
         }
 
         private void Normalize()

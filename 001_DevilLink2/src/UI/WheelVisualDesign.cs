@@ -70,8 +70,8 @@ namespace DevilLink2.UI
                 // Gold shows its amount with invariant grouping, so 1500 shows as "1,500" over
                 // COINS. Time always shows +30s whatever its amount. Other kinds show their name
                 // over x{amount}.
-                string main = reward.Kind == RewardKind.Gold ? reward.Amount.ToString("N0", CultureInfo.InvariantCulture) : reward.Kind.ToString().ToUpperInvariant();
-                string unit = reward.Kind == RewardKind.Gold ? "COINS" : reward.Kind == RewardKind.Time ? "+30s" : $"x{reward.Amount}";
+                string main = reward.Kind == RewardKind.Coins ? reward.Amount.ToString("N0", CultureInfo.InvariantCulture) : reward.Kind.ToString().ToUpperInvariant();
+                string unit = reward.Kind == RewardKind.Coins ? "COINS" : reward.Kind == RewardKind.Time ? "+30s" : $"x{reward.Amount}";
                 label.text = $"<size=11>{main}</size>\n<size=10><color=#D3B67C>{unit}</color></size>";
                 Transform icon = screen.Wheel.Find($"SectorIcon{index + 1}");
                 if (icon)
