@@ -74,13 +74,19 @@ namespace UnityEngine.EventSystems
                 if (group && group.enabled && !group.blocksRaycasts) return "blocked by the CanvasGroup on " + t.name;
                 if (group && group.enabled && group.ignoreParentGroups) break;
             }
+            return HitGraphic(target) ? null : "no raycast target";
+        }
+        /// <summary>What a pointer over target hits: a raycast-target graphic on it or a parent, else the first one inside it.</summary>
+        static GameObject HitGraphic(GameObject target)
+        {
             for (var t = target.transform; t != null; t = t.parent)
-                foreach (var g in t.GetComponents<Graphic>()) if (g.isActiveAndEnabled && g.raycastTarget) return null;
-            return "no raycast target";
+                foreach (var g in t.GetComponents<Graphic>()) if (g.isActiveAndEnabled && g.raycastTarget) return target;
+            return target.GetComponentsInChildren<Graphic>().FirstOrDefault(g => g.isActiveAndEnabled && g.raycastTarget)?.gameObject;
         }
         /// <summary>A pointer down, up and click at target, each going to the first handler up the hierarchy.</summary>
         public static void Click(GameObject target)
         {
+            target = HitGraphic(target) ?? target;
             var rect = target.transform as RectTransform; Vector3 p = rect ? rect.TransformPoint(rect.rect.center) : target.transform.position;
             var data = new PointerEventData(current) { button = PointerEventData.InputButton.Left, position = p, pressPosition = p, pointerEnter = target, rawPointerPress = target, clickCount = 1, clickTime = Time.unscaledTime };
             Execute<IPointerEnterHandler>(target, h => h.OnPointerEnter(data));

@@ -21,7 +21,7 @@ namespace UnityEngine
         static int created;
         /// <summary>Raised after the coroutines of each frame; the tween engine runs here.</summary>
         public static event Action AfterUpdate;
-        public static bool QuitRequested { get; internal set; }
+        public static bool QuitRequested { get; set; }
         public static string PersistentDataPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DevilLink2Player");
 
         static readonly System.Collections.Concurrent.ConcurrentQueue<Action> posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();

@@ -12,7 +12,7 @@ namespace DevilLink2.Persistence
 
     /// <summary>
     /// A primary save and a backup of the previous one. Load serves the primary, else the backup
-    /// (writing the primary again), else defaults when nothing is stored. Every operation holds
+    /// (writing the primary again), else defaults, which it stores, when nothing is stored. Every operation holds
     /// the storage's SyncRoot.
     /// </summary>
     public sealed class LocalSaveService
@@ -37,7 +37,9 @@ namespace DevilLink2.Persistence
                     catch (SaveFormatException error) { failure = failure ?? error; }
                 }
                 if (failure != null) throw new SaveFormatException("No stored save could be read.", failure);
-                return new SaveLoadResult(new SaveData(), SaveLoadSource.Defaults, false);
+                // A first start stores its defaults, so the next start loads them as the primary.
+                var defaults = new SaveData(); Replace(defaults);
+                return new SaveLoadResult(defaults, SaveLoadSource.Defaults, false);
             }
         }
         public void Save(SaveData data)

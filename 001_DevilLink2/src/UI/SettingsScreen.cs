@@ -134,8 +134,8 @@ namespace DevilLink2.UI
             // The buttons are null until Build assigns them, so only the sliders refresh before
             // that.
             if (!MusicButton || !SfxButton) return;
-            MusicButton.GetComponentInChildren<Text>().text = "MUSIC     " + (MusicEnabled ? "ON" : "OFF");
-            SfxButton.GetComponentInChildren<Text>().text = "SOUND EFFECTS     " + (SfxEnabled ? "ON" : "OFF");
+            MusicButton.GetComponentInChildren<Text>(true).text = "MUSIC     " + (MusicEnabled ? "ON" : "OFF");
+            SfxButton.GetComponentInChildren<Text>(true).text = "SOUND EFFECTS     " + (SfxEnabled ? "ON" : "OFF");
             MoveSwitch(MusicButton, MusicEnabled); MoveSwitch(SfxButton, SfxEnabled);
             MusicButton.targetGraphic.color = MusicEnabled ? Color.white : new Color(.5f, .5f, .5f);
             SfxButton.targetGraphic.color = SfxEnabled ? Color.white : new Color(.5f, .5f, .5f);
