@@ -235,7 +235,7 @@ namespace DevilLink2.Host
         /// <summary>Application.Quit's end: OnApplicationQuit, OnDisable and OnDestroy, then the scene unloads.</summary>
         public void Quit()
         {
-            EngineLoop.Shutdown();
+            EngineLoop.Shutdown(); DG.Tweening.DOTween.KillAll();
             if (scene.IsValid()) SceneManager.Unload(scene);
             output.WriteLine("quit");
         }
