@@ -22,7 +22,8 @@ namespace DevilLink2.Host
     public sealed class GameHost
     {
         public const string MainScenePath = "Assets/DevilLink2/Scenes/Main.unity";
-        const double FrameSeconds = 1.0 / 60, SettleSeconds = 0.25;
+        // A player's first tap comes after the loading view's intro, about a second.
+        const double FrameSeconds = 1.0 / 60, SettleSeconds = 0.25, StartSeconds = 1.5;
         readonly TextWriter output;
         readonly Stopwatch watch = Stopwatch.StartNew();
         double lastFrame;
@@ -44,7 +45,7 @@ namespace DevilLink2.Host
             host.BuildScene();
             SceneManager.EndLoad(host.scene);
             RunHooks(RuntimeInitializeLoadType.AfterSceneLoad);
-            host.RunFrames(SettleSeconds);
+            host.RunFrames(StartSeconds);
             return host;
         }
 

@@ -19,6 +19,7 @@ namespace DevilLink2.Tests
         readonly StringWriter output = new StringWriter();
         protected GameHost Host { get; private set; }
 
+        protected void PrepareSave(string json) { Directory.CreateDirectory(SaveDir); File.WriteAllText(Path.Combine(SaveDir, "player.json"), json); }
         protected void Launch(string scene = GameHost.MainScenePath) => Host = GameHost.Start(scene, DataDir, output);
         /// <summary>Runs a command and returns what the host printed for it.</summary>
         protected string Do(string command)

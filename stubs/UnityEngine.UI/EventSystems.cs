@@ -62,31 +62,50 @@ namespace UnityEngine.EventSystems
         public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
 
         /// <summary>
-        /// Why a pointer cannot reach target, or null: it must be active, no parent CanvasGroup may
-        /// block raycasts, and it or a parent must hold a raycast-target graphic.
+        /// Why a pointer at target's centre cannot reach it, or null: it must be active, and the
+        /// topmost raycast target there must be it, inside it or above it in the hierarchy.
         /// </summary>
         public static string Unreachable(GameObject target)
         {
             if (!target || !target.activeInHierarchy) return "not active";
-            for (var t = target.transform; t != null; t = t.parent)
-            {
-                var group = t.GetComponent<CanvasGroup>();
-                if (group && group.enabled && !group.blocksRaycasts) return "blocked by the CanvasGroup on " + t.name;
-                if (group && group.enabled && group.ignoreParentGroups) break;
-            }
-            return HitGraphic(target) ? null : "no raycast target";
+            var hit = Hit(target);
+            if (!hit) return "no raycast target";
+            if (hit.transform.IsChildOf(target.transform) || target.transform.IsChildOf(hit.transform)) return null;
+            var parts = new List<string>(); for (var t = hit.transform; t != null; t = t.parent) parts.Insert(0, t.name);
+            return "covered by " + string.Join("/", parts);
         }
-        /// <summary>What a pointer over target hits: a raycast-target graphic on it or a parent, else the first one inside it.</summary>
-        static GameObject HitGraphic(GameObject target)
+        static bool Blocked(Transform t)
         {
-            for (var t = target.transform; t != null; t = t.parent)
-                foreach (var g in t.GetComponents<Graphic>()) if (g.isActiveAndEnabled && g.raycastTarget) return target;
-            return target.GetComponentsInChildren<Graphic>().FirstOrDefault(g => g.isActiveAndEnabled && g.raycastTarget)?.gameObject;
+            for (; t != null; t = t.parent)
+                foreach (var group in t.GetComponents<CanvasGroup>())
+                {
+                    if (!group.enabled) continue;
+                    if (!group.blocksRaycasts) return true;
+                    if (group.ignoreParentGroups) return false;
+                }
+            return false;
+        }
+        /// <summary>The topmost raycast target at target's centre: later in the hierarchy draws above, a higher canvas sorting order above that.</summary>
+        static GameObject Hit(GameObject target)
+        {
+            var own = target.GetComponentsInChildren<Graphic>().FirstOrDefault(g => g.raycastTarget) ?? target.GetComponentInParent<Graphic>();
+            var rect = own ? own.rectTransform : target.transform as RectTransform;
+            if (!rect) return null;
+            Vector2 point = rect.TransformPoint(rect.rect.center);
+            int index = 0; Graphic top = null; int topOrder = int.MinValue, topIndex = -1;
+            foreach (var g in EngineLoop.AllObjects<Graphic>(false))
+            {
+                index++;
+                if (!g.isActiveAndEnabled || !g.raycastTarget || Blocked(g.transform) || !RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, point)) continue;
+                var canvas = g.canvas; int order = canvas ? canvas.rootCanvas.sortingOrder : 0;
+                if (order > topOrder || order == topOrder && index > topIndex) { top = g; topOrder = order; topIndex = index; }
+            }
+            return top ? top.gameObject : null;
         }
         /// <summary>A pointer down, up and click at target, each going to the first handler up the hierarchy.</summary>
         public static void Click(GameObject target)
         {
-            target = HitGraphic(target) ?? target;
+            target = Hit(target) ?? target;
             var rect = target.transform as RectTransform; Vector3 p = rect ? rect.TransformPoint(rect.rect.center) : target.transform.position;
             var data = new PointerEventData(current) { button = PointerEventData.InputButton.Left, position = p, pressPosition = p, pointerEnter = target, rawPointerPress = target, clickCount = 1, clickTime = Time.unscaledTime };
             Execute<IPointerEnterHandler>(target, h => h.OnPointerEnter(data));

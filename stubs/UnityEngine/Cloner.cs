@@ -67,7 +67,7 @@ namespace UnityEngine
         /// <summary>The engine's own fields are all serialized unless [NonSerialized]; a script's are public or [SerializeField], never readonly.</summary>
         static bool Serialized(FieldInfo field)
         {
-            if (field.IsNotSerialized || field.IsLiteral || typeof(Delegate).IsAssignableFrom(field.FieldType)) return false;
+            if (field.Attributes.HasFlag(FieldAttributes.NotSerialized) || field.IsLiteral || typeof(Delegate).IsAssignableFrom(field.FieldType)) return false;
             if (field.DeclaringType.Assembly == Engine) return true;
             return !field.IsInitOnly && (field.IsPublic || field.IsDefined(typeof(SerializeField), false));
         }
