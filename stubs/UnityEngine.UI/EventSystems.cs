@@ -62,18 +62,19 @@ namespace UnityEngine.EventSystems
         public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
 
         /// <summary>
-        /// Why a pointer at target's centre cannot reach it, or null: it must be active, and the
-        /// topmost raycast target there must be it, inside it or above it in the hierarchy.
+        /// Why a pointer cannot reach target, or null: it must be active, and at some point of its
+        /// rect the topmost raycast target must be it, inside it or above it in the hierarchy.
         /// </summary>
         public static string Unreachable(GameObject target)
         {
             if (!target || !target.activeInHierarchy) return "not active";
             var hit = Hit(target);
             if (!hit) return "no raycast target";
-            if (hit.transform.IsChildOf(target.transform) || target.transform.IsChildOf(hit.transform)) return null;
+            if (Within(hit, target)) return null;
             var parts = new List<string>(); for (var t = hit.transform; t != null; t = t.parent) parts.Insert(0, t.name);
             return "covered by " + string.Join("/", parts);
         }
+        static bool Within(GameObject hit, GameObject target) => hit.transform.IsChildOf(target.transform) || target.transform.IsChildOf(hit.transform);
         static bool Blocked(Transform t)
         {
             for (; t != null; t = t.parent)
@@ -85,13 +86,9 @@ namespace UnityEngine.EventSystems
                 }
             return false;
         }
-        /// <summary>The topmost raycast target at target's centre: later in the hierarchy draws above, a higher canvas sorting order above that.</summary>
-        static GameObject Hit(GameObject target)
+        /// <summary>The topmost raycast target at point: later in the hierarchy draws above, a higher canvas sorting order above that.</summary>
+        static GameObject TopAt(Vector2 point)
         {
-            var own = target.GetComponentsInChildren<Graphic>().FirstOrDefault(g => g.raycastTarget) ?? target.GetComponentInParent<Graphic>();
-            var rect = own ? own.rectTransform : target.transform as RectTransform;
-            if (!rect) return null;
-            Vector2 point = rect.TransformPoint(rect.rect.center);
             int index = 0; Graphic top = null; int topOrder = int.MinValue, topIndex = -1;
             foreach (var g in EngineLoop.AllObjects<Graphic>(false))
             {
@@ -101,6 +98,30 @@ namespace UnityEngine.EventSystems
                 if (order > topOrder || order == topOrder && index > topIndex) { top = g; topOrder = order; topIndex = index; }
             }
             return top ? top.gameObject : null;
+        }
+        /// <summary>
+        /// What a tap on target hits, trying its centre and then a grid over its rect: the first
+        /// point whose hit passes the tap to target's own handler, else the first inside target,
+        /// else whatever covers its centre.
+        /// </summary>
+        static GameObject Hit(GameObject target)
+        {
+            var own = target.GetComponentsInChildren<Graphic>().FirstOrDefault(g => g.raycastTarget) ?? target.GetComponentInParent<Graphic>();
+            var rect = own ? own.rectTransform : target.transform as RectTransform;
+            if (!rect) return null;
+            var handler = Handler<IPointerClickHandler>(target) ?? Handler<IPointerDownHandler>(target);
+            var r = rect.rect; GameObject first = null, inside = null;
+            var points = new List<Vector2> { r.center };
+            for (int y = 1; y < 4; y++) for (int x = 1; x < 8; x++) points.Add(new Vector2(r.xMin + r.width * x / 8, r.yMin + r.height * y / 4));
+            foreach (var local in points)
+            {
+                var hit = TopAt(rect.TransformPoint(local));
+                first = first ?? hit;
+                if (!hit || !Within(hit, target)) continue;
+                inside = inside ?? hit;
+                if (handler == null || (Handler<IPointerDownHandler>(hit) ?? Handler<IPointerClickHandler>(hit)) == handler) return hit;
+            }
+            return inside ?? first;
         }
         /// <summary>A pointer down, up and click at target, each going to the first handler up the hierarchy.</summary>
         public static void Click(GameObject target)
