@@ -45,11 +45,11 @@ public sealed class _PrivateImplementationDetails_ : Il2CppSystem.Object
 	}
 
 	/// <summary>
-	/// Explicit layout with no declared fields means the managed struct carries none of the data
-	/// itself; the size lives only in the native type name.
+	/// Explicit layout with no declared fields: the data stays opaque, but the size that the native
+	/// type name gives is declared, so a static value copied into the struct fits.
 	/// </summary>
 	[ObfuscatedName("<PrivateImplementationDetails>+__StaticArrayInitTypeSize=7260")]
-	[StructLayout(LayoutKind.Explicit)]
+	[StructLayout(LayoutKind.Explicit, Size = 7260)]
 	public struct ValueTypeNPrivateSealed0
 	{
 		static ValueTypeNPrivateSealed0()
@@ -61,7 +61,7 @@ public sealed class _PrivateImplementationDetails_ : Il2CppSystem.Object
 	}
 
 	[ObfuscatedName("<PrivateImplementationDetails>+__StaticArrayInitTypeSize=37377")]
-	[StructLayout(LayoutKind.Explicit)]
+	[StructLayout(LayoutKind.Explicit, Size = 37377)]
 	public struct ValueTypeNPrivateSealed1
 	{
 		static ValueTypeNPrivateSealed1()
