@@ -47,7 +47,7 @@ namespace DevilLink2.Tests
         }
 
         [Fact]
-        public void PostSendsJsonAndReportsFailures()
+        public async Task PostSendsJsonAndReportsFailures()
         {
             var listener = new HttpListener(); int port = FreePort();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/"); listener.Start();
@@ -67,7 +67,7 @@ namespace DevilLink2.Tests
             string failed = Do("post http://127.0.0.1:" + port + "/fail {\"a\":1}");
             Assert.Contains("request error: request error!", failed);
             Assert.Contains("response: (none)", failed);
-            served.Wait(5000); listener.Stop();
+            await Task.WhenAny(served, Task.Delay(5000)); listener.Stop();
             Assert.Contains("request error:", Do("post http://127.0.0.1:" + FreePort() + "/ {}"));
         }
         static int FreePort() { var l = new TcpListener(IPAddress.Loopback, 0); l.Start(); int port = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return port; }

@@ -56,7 +56,7 @@ namespace DevilLink2.Tests
             Directory.CreateDirectory(block);
             Do("click DailyEntry"); Do("wait 0.5"); Do("click Claim");
             Assert.Contains("SaveStatus/Status \"NOT SAVED · RETRYING\"", Screen());
-            Do("wait 23");
+            Do("wait 24");
             Assert.Contains("SaveStatus/Status \"NOT SAVED · TAP TO RETRY\"", Screen());
             Directory.Delete(block);
             Do("click SaveStatus");

@@ -67,7 +67,9 @@ namespace UnityEngine
         /// <summary>The engine's own fields are all serialized unless [NonSerialized]; a script's are public or [SerializeField], never readonly.</summary>
         static bool Serialized(FieldInfo field)
         {
-            if (field.Attributes.HasFlag(FieldAttributes.NotSerialized) || field.IsLiteral || typeof(Delegate).IsAssignableFrom(field.FieldType)) return false;
+#pragma warning disable SYSLIB0050 // [NonSerialized] is the engine's own rule here, not formatter serialization.
+            if (field.IsNotSerialized || field.IsLiteral || typeof(Delegate).IsAssignableFrom(field.FieldType)) return false;
+#pragma warning restore SYSLIB0050
             if (field.DeclaringType.Assembly == Engine) return true;
             return !field.IsInitOnly && (field.IsPublic || field.IsDefined(typeof(SerializeField), false));
         }
