@@ -195,7 +195,7 @@ namespace DevilLink2.Host
             var target = Find(path); if (!target) return;
             var field = target.GetComponentInParent<InputField>() ?? target.GetComponentInChildren<InputField>();
             if (field == null || !TakesInput(field)) { output.WriteLine(path + " takes no typing"); return; }
-            field.ActivateInputField(); field.text = value; field.DeactivateInputField();
+            field.text = value;
             output.WriteLine("typed into " + PathOf(field.transform));
         }
         void Slide(string rest)

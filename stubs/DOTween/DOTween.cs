@@ -17,8 +17,6 @@ namespace DG.Tweening
         internal Ease ease = Ease.OutQuad; internal bool independent, active = true;
         internal float duration, elapsed; internal TweenCallback onComplete;
         public bool IsActive() => active;
-        public bool IsPlaying() => active;
-        public float Duration() => duration;
         /// <summary>Stops the tween; with complete it first jumps to the end and runs OnComplete.</summary>
         public void Kill(bool complete = false)
         {

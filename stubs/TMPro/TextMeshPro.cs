@@ -23,7 +23,6 @@ namespace TMPro
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public TextWrappingModes textWrappingMode { get; set; } = TextWrappingModes.Normal;
         public TextOverflowModes overflowMode { get; set; }
-        public float characterSpacing { get; set; }
         public bool richText { get; set; } = true;
         protected override void OnPopulateMesh(VertexHelper vh) => vh.Clear();
     }

@@ -30,9 +30,7 @@ namespace UnityEngine.SceneManagement
         public string path => SceneManager.Info(id)?.path ?? "";
         public string name => System.IO.Path.GetFileNameWithoutExtension(path);
         public bool isLoaded => SceneManager.Info(id)?.loaded ?? false;
-        public int buildIndex => SceneManager.Info(id) == null ? -1 : 0;
         public bool IsValid() => SceneManager.Info(id) != null;
-        public int rootCount => GetRootGameObjects().Length;
         public GameObject[] GetRootGameObjects() { var self = this; return EngineLoop.Roots.Where(g => g.sceneField.id == self.id).ToArray(); }
         public static bool operator ==(Scene a, Scene b) => a.id == b.id;
         public static bool operator !=(Scene a, Scene b) => a.id != b.id;
@@ -54,7 +52,6 @@ namespace UnityEngine.SceneManagement
         internal static SceneInfo Info(int id) => scenes.TryGetValue(id, out var s) ? s : null;
         public static int sceneCount => order.Count(id => scenes[id].loaded);
         public static Scene GetSceneAt(int index) => new Scene { id = order.Where(id => scenes[id].loaded).ElementAt(index) };
-        public static Scene GetActiveScene() => new Scene { id = order.FirstOrDefault() };
         public static void MoveGameObjectToScene(GameObject go, Scene scene) { if (go.transform.parent) throw new ArgumentException("Gameobject is not a root in a scene"); go.sceneField = scene; }
 
         /// <summary>The host's part: objects created until EndLoad belong to a new scene at path.</summary>
@@ -86,7 +83,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
     public abstract class UnityEventBase
     {
-        public int GetPersistentEventCount() => 0;
     }
     [Serializable]
     public class UnityEvent : UnityEventBase

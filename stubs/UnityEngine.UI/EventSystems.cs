@@ -19,7 +19,6 @@ namespace UnityEngine.EventSystems
         protected virtual void OnCanvasGroupChanged() { }
         internal void CanvasGroupChanged() => OnCanvasGroupChanged();
         public virtual bool IsActive() => isActiveAndEnabled;
-        public bool IsDestroyed() => this == null;
     }
 
     public class BaseEventData { protected readonly EventSystem eventSystem; public bool used { get; private set; } public BaseEventData(EventSystem eventSystem) { this.eventSystem = eventSystem; } public void Use() => used = true; }
@@ -33,12 +32,9 @@ namespace UnityEngine.EventSystems
         public Vector2 delta { get; set; }
         public int clickCount { get; set; }
         public float clickTime { get; set; }
-        public int pointerId { get; set; }
         public GameObject pointerPress { get; set; }
         public GameObject pointerEnter { get; set; }
         public GameObject rawPointerPress { get; set; }
-        public Camera pressEventCamera => null;
-        public Camera enterEventCamera => null;
     }
     public interface IEventSystemHandler { }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }

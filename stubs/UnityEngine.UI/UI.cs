@@ -12,15 +12,13 @@ namespace UnityEngine.UI
 {
     public struct UIVertex
     {
-        public Vector3 position, normal; public Vector4 tangent; public Color32 color; public Vector4 uv0, uv1, uv2, uv3;
-        public static UIVertex simpleVert => new UIVertex { color = Color.white, normal = new Vector3(0, 0, -1), tangent = new Vector4(1, 0, 0, -1) };
+        public Vector3 position, normal; public Vector4 tangent; public Color32 color; public Vector4 uv0, uv1, uv2;
     }
 
     public sealed class VertexHelper : IDisposable
     {
         readonly List<UIVertex> vertices = new List<UIVertex>(); readonly List<int> indices = new List<int>();
         public int currentVertCount => vertices.Count;
-        public int currentIndexCount => indices.Count;
         public void Clear() { vertices.Clear(); indices.Clear(); }
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0) => vertices.Add(new UIVertex { position = position, color = color, uv0 = uv0, normal = new Vector3(0, 0, -1), tangent = new Vector4(1, 0, 0, -1) });
         public void AddVert(UIVertex v) => vertices.Add(v);
@@ -31,9 +29,6 @@ namespace UnityEngine.UI
         }
         public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = vertices[i];
         public void SetUIVertex(UIVertex vertex, int i) => vertices[i] = vertex;
-        public void AddUIVertexQuad(UIVertex[] quad) { int start = vertices.Count; vertices.AddRange(quad); AddTriangle(start, start + 1, start + 2); AddTriangle(start + 2, start + 3, start); }
-        public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); foreach (int i in indices) stream.Add(vertices[i]); }
-        public void AddUIVertexTriangleStream(List<UIVertex> stream) { for (int i = 0; i < stream.Count; i++) { vertices.Add(stream[i]); indices.Add(vertices.Count - 1); } }
         public void Dispose() => Clear();
     }
 
@@ -63,18 +58,14 @@ namespace UnityEngine.UI
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public virtual Material defaultMaterial => defaultGraphicMaterial;
         public virtual Material material { get => m_Material ? m_Material : defaultMaterial; set { m_Material = value; SetMaterialDirty(); } }
-        public virtual Material materialForRendering => material;
         public virtual Texture mainTexture => null;
         public RectTransform rectTransform => transform as RectTransform;
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
         public Canvas canvas => GetComponentInParent<Canvas>(true);
-        public int depth => transform.GetSiblingIndex();
         [NonSerialized] internal int vertexCount;
         public virtual void SetAllDirty() { SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetVerticesDirty() { if (gameObject != null) CanvasUpdate.dirty.Add(this); }
         public virtual void SetMaterialDirty() { }
-        public virtual void SetLayoutDirty() { }
-        public virtual void SetNativeSize() { }
         /// <summary>The rect itself: an overlay canvas at scale 1 needs no pixel snapping.</summary>
         public Rect GetPixelAdjustedRect() => rectTransform.rect;
         protected override void OnEnable() { base.OnEnable(); SetAllDirty(); }
@@ -95,40 +86,31 @@ namespace UnityEngine.UI
         }
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { var r = canvasRenderer; if (r) r.SetColor(useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, r.GetColor().a)); }
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha, bool useRGB) => CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha);
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { var r = canvasRenderer; if (r) r.SetAlpha(alpha); }
-        public virtual bool Raycast(Vector2 sp, Camera eventCamera) => isActiveAndEnabled;
     }
 
     public abstract class MaskableGraphic : Graphic
     {
         [SerializeField] bool m_Maskable = true;
         public bool maskable { get => m_Maskable; set => m_Maskable = value; }
-        public bool isMaskingGraphic { get; set; }
     }
 
     public class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-        public enum OriginHorizontal { Left, Right }
-        public enum OriginVertical { Bottom, Top }
-        public enum Origin360 { Bottom, Right, Top, Left }
         [SerializeField] Sprite m_Sprite; [NonSerialized] Sprite m_OverrideSprite;
-        [SerializeField] Type m_Type; [SerializeField] bool m_PreserveAspect, m_FillCenter = true, m_FillClockwise = true, m_UseSpriteMesh;
+        [SerializeField] Type m_Type; [SerializeField] bool m_PreserveAspect, m_FillCenter = true;
         [SerializeField] FillMethod m_FillMethod = FillMethod.Radial360; [SerializeField] float m_FillAmount = 1, m_PixelsPerUnitMultiplier = 1; [SerializeField] int m_FillOrigin;
         public Sprite sprite { get => m_Sprite; set { m_Sprite = value; SetAllDirty(); } }
         public Sprite overrideSprite { get => m_OverrideSprite ? m_OverrideSprite : m_Sprite; set { m_OverrideSprite = value; SetAllDirty(); } }
         public Type type { get => m_Type; set { m_Type = value; SetVerticesDirty(); } }
         public bool preserveAspect { get => m_PreserveAspect; set { m_PreserveAspect = value; SetVerticesDirty(); } }
         public bool fillCenter { get => m_FillCenter; set { m_FillCenter = value; SetVerticesDirty(); } }
-        public bool fillClockwise { get => m_FillClockwise; set { m_FillClockwise = value; SetVerticesDirty(); } }
-        public bool useSpriteMesh { get => m_UseSpriteMesh; set => m_UseSpriteMesh = value; }
         public FillMethod fillMethod { get => m_FillMethod; set { m_FillMethod = value; SetVerticesDirty(); } }
         public float fillAmount { get => m_FillAmount; set { m_FillAmount = Mathf.Clamp01(value); SetVerticesDirty(); } }
         public int fillOrigin { get => m_FillOrigin; set { m_FillOrigin = value; SetVerticesDirty(); } }
         public float pixelsPerUnitMultiplier { get => m_PixelsPerUnitMultiplier; set => m_PixelsPerUnitMultiplier = Mathf.Max(0.01f, value); }
         public float pixelsPerUnit => (overrideSprite ? overrideSprite.pixelsPerUnit : 100) / 100f * m_PixelsPerUnitMultiplier;
-        public bool hasBorder => overrideSprite && overrideSprite.border.x + overrideSprite.border.y + overrideSprite.border.z + overrideSprite.border.w > 0;
         public override Texture mainTexture => overrideSprite ? overrideSprite.texture : null;
         protected override void OnPopulateMesh(VertexHelper vh)
         {
@@ -140,8 +122,6 @@ namespace UnityEngine.UI
             for (int i = 0; i < vh.currentVertCount; i++) { vh.PopulateUIVertex(ref v, i); if (v.position.x > cut) v.position.x = cut; vh.SetUIVertex(v, i); }
         }
     }
-
-    public class RawImage : MaskableGraphic { public Texture texture { get; set; } public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1); }
 
     public sealed class TextGenerator
     {
@@ -200,7 +180,7 @@ namespace UnityEngine.UI
         [SerializeField] Font m_Font; [SerializeField] int m_FontSize = 14, m_MinSize = 10, m_MaxSize = 40; [SerializeField] FontStyle m_FontStyle;
         [SerializeField] TextAnchor m_Alignment; [SerializeField] float m_LineSpacing = 1; [SerializeField] bool m_RichText = true, m_BestFit, m_AlignByGeometry;
         [SerializeField] HorizontalWrapMode m_HorizontalOverflow; [SerializeField] VerticalWrapMode m_VerticalOverflow;
-        [NonSerialized] TextGenerator generator, layoutGenerator;
+        [NonSerialized] TextGenerator layoutGenerator;
         public virtual string text { get => m_Text; set { value = value ?? ""; if (m_Text == value) return; m_Text = value; SetVerticesDirty(); } }
         public Font font { get => m_Font; set { m_Font = value; SetAllDirty(); } }
         public int fontSize { get => m_FontSize; set { m_FontSize = value; SetVerticesDirty(); } }
@@ -215,7 +195,6 @@ namespace UnityEngine.UI
         public HorizontalWrapMode horizontalOverflow { get => m_HorizontalOverflow; set { m_HorizontalOverflow = value; SetVerticesDirty(); } }
         public VerticalWrapMode verticalOverflow { get => m_VerticalOverflow; set { m_VerticalOverflow = value; SetVerticesDirty(); } }
         public float pixelsPerUnit => 1;
-        public TextGenerator cachedTextGenerator => generator ?? (generator = new TextGenerator());
         public TextGenerator cachedTextGeneratorForLayout => layoutGenerator ?? (layoutGenerator = new TextGenerator());
         public TextGenerationSettings GetGenerationSettings(Vector2 extents) => new TextGenerationSettings
         {
@@ -320,83 +299,55 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         [Serializable] public class SliderEvent : UnityEvent<float> { }
-        [SerializeField] float m_MinValue, m_MaxValue = 1, m_Value; [SerializeField] bool m_WholeNumbers; [SerializeField] Direction m_Direction;
+        [SerializeField] float m_MinValue, m_MaxValue = 1, m_Value;
         [SerializeField] RectTransform m_FillRect, m_HandleRect; [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, false); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, false); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, false); } }
-        public Direction direction { get => m_Direction; set => m_Direction = value; }
         public RectTransform fillRect { get => m_FillRect; set { m_FillRect = value; UpdateVisuals(); } }
         public RectTransform handleRect { get => m_HandleRect; set { m_HandleRect = value; UpdateVisuals(); } }
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
-        public float normalizedValue { get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0 : Mathf.InverseLerp(m_MinValue, m_MaxValue, value); set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
+        public virtual float value { get => m_Value; set => Set(value, true); }
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
         protected virtual void Set(float input, bool sendCallback)
         {
-            float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue)); if (m_WholeNumbers) v = Mathf.Round(v);
+            float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
             if (m_Value == v) return;
             m_Value = v; UpdateVisuals();
             if (sendCallback) m_OnValueChanged.Invoke(v);
         }
+        /// <summary>Left to right: the fill ends and the handle stands at the value's share of the track.</summary>
         void UpdateVisuals()
         {
-            float n = normalizedValue;
+            float n = Mathf.Approximately(m_MinValue, m_MaxValue) ? 0 : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value);
             if (m_FillRect) { m_FillRect.anchorMin = Vector2.zero; m_FillRect.anchorMax = new Vector2(n, 1); }
             if (m_HandleRect) { m_HandleRect.anchorMin = new Vector2(n, 0); m_HandleRect.anchorMax = new Vector2(n, 1); }
         }
     }
 
+    /// <summary>Typing sets text; the label shows it and onValueChanged follows.</summary>
     public class InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [SerializeField] Text m_TextComponent; [SerializeField] Graphic m_Placeholder; [SerializeField] string m_Text = "";
-        [SerializeField] int m_CharacterLimit; [SerializeField] ContentType m_ContentType; [SerializeField] LineType m_LineType; [SerializeField] bool m_ReadOnly;
-        [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent(); [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent(), m_OnSubmit = new SubmitEvent();
+        [SerializeField] Text m_TextComponent; [SerializeField] string m_Text = "";
+        [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
-        public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; UpdateLabel(); } }
-        public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
-        public ContentType contentType { get => m_ContentType; set => m_ContentType = value; }
-        public LineType lineType { get => m_LineType; set => m_LineType = value; }
-        public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
-        public bool isFocused { get; private set; }
-        public Color caretColor { get; set; } public Color selectionColor { get; set; } public bool customCaretColor { get; set; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-        public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
-        public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
-        void SetText(string value, bool notify)
+        public string text
         {
-            value = value ?? "";
-            if (m_LineType == LineType.SingleLine) value = value.Replace("\n", "").Replace("\r", "");
-            if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit) value = value.Substring(0, m_CharacterLimit);
-            if (m_Text == value) return;
-            m_Text = value; UpdateLabel();
-            if (notify) m_OnValueChanged.Invoke(value);
+            get => m_Text;
+            set { value = value ?? ""; if (m_Text == value) return; m_Text = value; UpdateLabel(); m_OnValueChanged.Invoke(value); }
         }
-        void UpdateLabel()
-        {
-            if (m_TextComponent) m_TextComponent.text = m_ContentType == ContentType.Password ? new string('*', m_Text.Length) : m_Text;
-            if (m_Placeholder) m_Placeholder.enabled = m_Text.Length == 0;
-        }
+        void UpdateLabel() { if (m_TextComponent) m_TextComponent.text = m_Text; }
         protected override void OnEnable() { base.OnEnable(); UpdateLabel(); }
-        public void ActivateInputField() { isFocused = true; }
-        public void DeactivateInputField() { if (!isFocused) return; isFocused = false; m_OnEndEdit.Invoke(m_Text); }
     }
 
     public class ScrollRect : UIBehaviour
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
         [SerializeField] RectTransform m_Content, m_Viewport; [SerializeField] bool m_Horizontal = true, m_Vertical = true, m_Inertia = true;
-        [SerializeField] MovementType m_MovementType = MovementType.Elastic; [SerializeField] float m_Elasticity = 0.1f, m_DecelerationRate = 0.135f, m_ScrollSensitivity = 1;
+        [SerializeField] MovementType m_MovementType = MovementType.Elastic; [SerializeField] float m_ScrollSensitivity = 1;
         [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
         public RectTransform content { get => m_Content; set => m_Content = value; }
         public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
@@ -404,8 +355,6 @@ namespace UnityEngine.UI
         public bool vertical { get => m_Vertical; set => m_Vertical = value; }
         public bool inertia { get => m_Inertia; set => m_Inertia = value; }
         public MovementType movementType { get => m_MovementType; set => m_MovementType = value; }
-        public float elasticity { get => m_Elasticity; set => m_Elasticity = value; }
-        public float decelerationRate { get => m_DecelerationRate; set => m_DecelerationRate = value; }
         public float scrollSensitivity { get => m_ScrollSensitivity; set => m_ScrollSensitivity = value; }
         public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
@@ -434,13 +383,12 @@ namespace UnityEngine.UI
             m_Content.localPosition = p;
             m_OnValueChanged.Invoke(normalizedPosition);
         }
-        public float horizontalNormalizedPosition { get => Get(0); set => Set(0, value); }
         public float verticalNormalizedPosition { get => Get(1); set => Set(1, value); }
         public Vector2 normalizedPosition { get => new Vector2(Get(0), Get(1)); set { Set(0, value.x); Set(1, value.y); } }
     }
 
     public class Mask : UIBehaviour { [SerializeField] bool m_ShowMaskGraphic = true; public bool showMaskGraphic { get => m_ShowMaskGraphic; set => m_ShowMaskGraphic = value; } }
-    public class RectMask2D : UIBehaviour { public Vector4 padding { get; set; } public Vector2Int softness { get; set; } }
+    public class RectMask2D : UIBehaviour { public Vector4 padding { get; set; } }
 
     [ExecuteAlways]
     public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
@@ -487,7 +435,7 @@ namespace UnityEngine.UI
         }
     }
     [RequireComponent(typeof(Canvas))]
-    public class GraphicRaycaster : BaseRaycaster { public bool ignoreReversedGraphics { get; set; } = true; }
+    public class GraphicRaycaster : BaseRaycaster { }
 
     [RequireComponent(typeof(RectTransform)), ExecuteAlways, DisallowMultipleComponent]
     public class AspectRatioFitter : UIBehaviour

@@ -6,13 +6,10 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class Texture : Object { public int width { get; protected set; } public int height { get; protected set; } public FilterMode filterMode { get; set; } public TextureWrapMode wrapMode { get; set; } }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
+    public class Texture : Object { public int width { get; protected set; } public int height { get; protected set; } }
     public sealed class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public static Texture2D whiteTexture => new Texture2D(4, 4);
     }
     public enum SpriteMeshType { FullRect, Tight }
     public sealed class Sprite : Object
@@ -55,15 +52,12 @@ namespace UnityEngine
         public bool loop { get; set; }
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool ignoreListenerPause { get; set; }
-        public float spatialBlend { get; set; }
         public int priority { get; set; } = 128;
         public float time { get; set; }
         public bool isPlaying => !double.IsNaN(endsAt) && (loop || Time.realtimeSinceStartupAsDouble < endsAt);
         public void Play() { if (clip) endsAt = Time.realtimeSinceStartupAsDouble + clip.length; }
         public void Stop() => endsAt = double.NaN;
         public void Pause() => endsAt = double.NaN;
-        public void PlayOneShot(AudioClip shot, float volumeScale = 1) { }
     }
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
@@ -77,8 +71,6 @@ namespace UnityEngine
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
         public float scaleFactor { get; set; } = 1;
         public float referencePixelsPerUnit { get; set; } = 100;
         public bool isRootCanvas => !transform.parent || !transform.parent.GetComponentInParent<Canvas>(true);
@@ -116,14 +108,9 @@ namespace UnityEngine
 
     public sealed class CanvasRenderer : Component
     {
-        Color color = Color.white; float alpha = 1;
-        public bool cull { get; set; }
-        public bool cullTransparentMesh { get; set; }
-        public int materialCount { get; set; }
+        Color color = Color.white;
         public void SetColor(Color value) => color = value;
         public Color GetColor() => color;
-        public void SetAlpha(float value) => alpha = value;
-        public float GetAlpha() => alpha;
         public void Clear() { }
     }
 

@@ -176,14 +176,12 @@ namespace UnityEngine
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
         public static double timeAsDouble { get; private set; }
         public static double unscaledTimeAsDouble { get; private set; }
         public static float time => (float)timeAsDouble;
         public static float unscaledTime => (float)unscaledTimeAsDouble;
         public static int frameCount { get; private set; }
         public static double realtimeSinceStartupAsDouble => clock.Elapsed.TotalSeconds;
-        public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
         internal static void Advance(double unscaled)
         {
             unscaled = Math.Max(0, Math.Min(unscaled, maximumDeltaTime));
@@ -197,10 +195,8 @@ namespace UnityEngine
     public static class Application
     {
         public static bool isPlaying => true;
-        public static bool isEditor => false;
         public static string persistentDataPath => EngineLoop.PersistentDataPath;
         public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
-        public static int targetFrameRate { get; set; } = -1;
         public static string version => "1.0";
         public static event Action quitting;
         internal static void RaiseQuitting() => quitting?.Invoke();
@@ -212,7 +208,6 @@ namespace UnityEngine
     {
         public static int width => 430;
         public static int height => 932;
-        public static float dpi => 160;
         public static Rect safeArea => new Rect(0, 0, width, height);
     }
 
@@ -243,9 +238,7 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && int.TryParse(v, out int i) ? i : defaultValue;
         public static void SetInt(string key, int value) => Values[key] = value.ToString();
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? v : defaultValue;
-        public static void SetString(string key, string value) => Values[key] = value ?? "";
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) => Values.Remove(key);
         public static void Save()
         {
             if (values == null) return;
@@ -268,7 +261,6 @@ namespace UnityEngine
         }
         public static void Log(object message) => Write(LogType.Log, message);
         public static void Log(object message, Object context) => Write(LogType.Log, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
