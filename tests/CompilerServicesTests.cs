@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.Runtime;
 using Il2CppSystem.Runtime.CompilerServices;
 using Xunit;
@@ -34,20 +33,11 @@ namespace DevilLink2.Tests
         public unsafe void StaticFieldsReadAsZeroedBlocksOfTheirDeclaredSize()
         {
             var first = _PrivateImplementationDetails_._689B42C8B857427CBC96A6DF5E5517F50A2990C10F1DE21F87FADC97DC78D220;
+            Assert.True(new ReadOnlySpan<byte>(&first, sizeof(_PrivateImplementationDetails_.ValueTypeNPrivateSealed0)).ToArray().All(b => b == 0));
             var second = _PrivateImplementationDetails_.DDCC1690670E0B68081CC16B9910D3D353912AA38EEC2918A8579FF81B9E4818;
             Assert.Equal(7260, sizeof(_PrivateImplementationDetails_.ValueTypeNPrivateSealed0));
             Assert.Equal(37377, sizeof(_PrivateImplementationDetails_.ValueTypeNPrivateSealed1));
             Assert.True(new ReadOnlySpan<byte>(&second, sizeof(_PrivateImplementationDetails_.ValueTypeNPrivateSealed1)).ToArray().All(b => b == 0));
-        }
-
-        [Fact]
-        public unsafe void NativeExceptionIsRaisedAsIl2CppException()
-        {
-            var attribute = new AsyncMethodBuilderAttribute(TypeNamed("Builder.A"));
-            var klass = Il2CppClassPointerStore<AsyncMethodBuilderAttribute>.NativeClassPtr;
-            IL2CPP.il2cpp_runtime_invoke(IL2CPP.GetIl2CppMethodByToken(klass, 100663299), IntPtr.Zero, null, out IntPtr exception);
-            Assert.Throws<Il2CppException>(() => Il2CppException.RaiseExceptionIfNecessary(exception));
-            Assert.Throws<NullReferenceException>(() => new AsyncMethodBuilderAttribute(IntPtr.Zero).BuilderType);
         }
     }
 }

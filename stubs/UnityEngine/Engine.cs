@@ -162,7 +162,6 @@ namespace UnityEngine
         public static void Shutdown()
         {
             Broadcast("OnApplicationQuit");
-            Application.RaiseQuitting();
             foreach (var root in roots.ToArray()) DestroyNow(root.gameObject);
             ProcessDestroys();
             PlayerPrefs.Save();
@@ -197,9 +196,6 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static string persistentDataPath => EngineLoop.PersistentDataPath;
         public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
-        public static string version => "1.0";
-        public static event Action quitting;
-        internal static void RaiseQuitting() => quitting?.Invoke();
         /// <summary>Asks the player to quit; the host ends the loop and runs EngineLoop.Shutdown.</summary>
         public static void Quit() => EngineLoop.QuitRequested = true;
     }
