@@ -29,7 +29,6 @@ namespace DevilLink2.Host
         double lastFrame;
         Scene scene;
         public bool Quitting => EngineLoop.QuitRequested;
-        public GameObject Canvas { get; private set; }
 
         GameHost(TextWriter output) { this.output = output; }
 
@@ -72,13 +71,13 @@ namespace DevilLink2.Host
         /// </summary>
         void BuildScene()
         {
-            Canvas = new GameObject("Canvas", typeof(RectTransform)); Canvas.SetActive(false);
-            var canvas = Canvas.AddComponent<Canvas>(); canvas.renderMode = RenderMode.ScreenSpaceOverlay;
-            var scaler = Canvas.AddComponent<CanvasScaler>(); scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
+            var root = new GameObject("Canvas", typeof(RectTransform)); root.SetActive(false);
+            var canvas = root.AddComponent<Canvas>(); canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+            var scaler = root.AddComponent<CanvasScaler>(); scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
             scaler.referenceResolution = new Vector2(430, 932); scaler.screenMatchMode = CanvasScaler.ScreenMatchMode.Expand;
-            Canvas.AddComponent<GraphicRaycaster>();
-            var bootstrap = Canvas.AddComponent<BoardDemoBootstrap>();
-            var safeArea = Stretched("SafeArea", Canvas.transform); safeArea.AddComponent<SafeAreaAdapter>();
+            root.AddComponent<GraphicRaycaster>();
+            var bootstrap = root.AddComponent<BoardDemoBootstrap>();
+            var safeArea = Stretched("SafeArea", root.transform); safeArea.AddComponent<SafeAreaAdapter>();
             var frame = Child("PortraitFrame", safeArea.transform, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f), new Vector2(430, 932));
             var boardObject = Stretched("BoardView", frame.transform); var board = boardObject.AddComponent<BoardView>();
             var viewport = Stretched("Viewport", boardObject.transform); viewport.AddComponent<RectMask2D>();
@@ -102,7 +101,7 @@ namespace DevilLink2.Host
             bootstrap.Configure(board);
             var events = new GameObject("EventSystem"); events.SetActive(false);
             events.AddComponent<EventSystem>(); events.AddComponent<StandaloneInputModule>();
-            Canvas.SetActive(true); events.SetActive(true);
+            root.SetActive(true); events.SetActive(true);
         }
 
         /// <summary>Runs frames at about 60 a second of real time.</summary>

@@ -42,6 +42,13 @@ namespace DevilLink2.Tests
             Assert.Contains("clicked", Do("click " + TileName(move.Second)));
             return true;
         }
+        /// <summary>Two equal tiles on the board that no path of at most two turns links.</summary>
+        protected (Tile a, Tile b) UnlinkedPair()
+        {
+            var board = Bootstrap.Session.Board; var paths = new LinkPathFinder();
+            var tiles = Enumerable.Range(0, board.Rows * board.Columns).Select(i => board.GetTile(i / board.Columns, i % board.Columns)).Where(t => t != null).ToList();
+            return tiles.SelectMany(a => tiles.Where(b => b.Id > a.Id && b.Symbol == a.Symbol && !paths.TryFindPath(board, a.Position, b.Position, out _)).Select(b => (a, b))).First();
+        }
         protected static string TileName(Tile tile) => "Tile_" + tile.Id + "_" + tile.Row + "_" + tile.Column;
         public virtual void Dispose() { Quit(); if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true); }
     }

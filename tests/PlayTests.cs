@@ -39,9 +39,7 @@ namespace DevilLink2.Tests
             Assert.Contains("PAIRS LEFT  22", after);
             Assert.Contains("COMBO  ×2", after);
             Assert.DoesNotContain("SCORE  0\"", after);
-            var board = Bootstrap.Session.Board; var paths = new LinkPathFinder();
-            var tiles = Enumerable.Range(0, board.Rows * board.Columns).Select(i => board.GetTile(i / board.Columns, i % board.Columns)).Where(t => t != null).ToList();
-            var pair = tiles.SelectMany(a => tiles.Where(b => b.Id > a.Id && b.Symbol == a.Symbol && !paths.TryFindPath(board, a.Position, b.Position, out _)).Select(b => (a, b))).First();
+            var pair = UnlinkedPair();
             double before = Bootstrap.Flow.Runtime.Timer.RemainingTime;
             Do("click " + TileName(pair.a)); Do("click " + TileName(pair.b));
             Assert.True(Bootstrap.Flow.Runtime.Timer.RemainingTime < before - 3);
@@ -112,9 +110,7 @@ namespace DevilLink2.Tests
         {
             ToLobby();
             Do("click TimeAttackCard");
-            var board = Bootstrap.Session.Board; var paths = new LinkPathFinder();
-            var tiles = Enumerable.Range(0, board.Rows * board.Columns).Select(i => board.GetTile(i / board.Columns, i % board.Columns)).ToList();
-            var pair = tiles.SelectMany(a => tiles.Where(b => b.Id > a.Id && b.Symbol == a.Symbol && !paths.TryFindPath(board, a.Position, b.Position, out _)).Select(b => (a, b))).First();
+            var pair = UnlinkedPair();
             // Each click on the other tile of an unlinked equal pair costs 3 seconds.
             for (int i = 0; i < 60 && Bootstrap.Flow.State == GameFlowState.Running; i++) Do("click " + TileName(i % 2 == 0 ? pair.a : pair.b));
             string result = Screen();

@@ -51,11 +51,9 @@ namespace UnityEngine.EventSystems
     public class EventSystem : UIBehaviour
     {
         static readonly List<EventSystem> systems = new List<EventSystem>();
-        public static EventSystem current { get => systems.FirstOrDefault(); set { if (value == null) return; systems.Remove(value); systems.Insert(0, value); } }
-        public GameObject currentSelectedGameObject { get; private set; }
+        public static EventSystem current => systems.FirstOrDefault();
         protected override void OnEnable() { if (!systems.Contains(this)) systems.Add(this); }
         protected override void OnDisable() { systems.Remove(this); }
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
 
         /// <summary>
         /// Why a pointer cannot reach target, or null: it must be active, and at some point of its

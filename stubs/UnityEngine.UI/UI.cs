@@ -284,7 +284,6 @@ namespace UnityEngine.UI
         public virtual void OnPointerUp(PointerEventData eventData) { if (eventData.button != PointerEventData.InputButton.Left) return; pointerDown = false; Refresh(); }
         public virtual void OnPointerEnter(PointerEventData eventData) { pointerInside = true; Refresh(); }
         public virtual void OnPointerExit(PointerEventData eventData) { pointerInside = false; Refresh(); }
-        public virtual void Select() { if (EventSystem.current) EventSystem.current.SetSelectedGameObject(gameObject); }
     }
 
     public class Button : Selectable, IPointerClickHandler, ISubmitHandler

@@ -18,7 +18,6 @@ namespace UnityEngine
         static readonly List<Behaviour> behaviours = new List<Behaviour>();
         static readonly List<Object> pendingDestroy = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
-        static int created;
         /// <summary>Raised after the coroutines of each frame; the tween engine runs here.</summary>
         public static event Action AfterUpdate;
         public static bool QuitRequested { get; set; }
@@ -47,7 +46,7 @@ namespace UnityEngine
         internal static void Register(Behaviour b)
         {
             var order = (DefaultExecutionOrder)Attribute.GetCustomAttribute(b.GetType(), typeof(DefaultExecutionOrder), true);
-            b.order = order?.order ?? 0; behaviours.Add(b); created++;
+            b.order = order?.order ?? 0; behaviours.Add(b);
         }
         static void Awaken(Behaviour b)
         {

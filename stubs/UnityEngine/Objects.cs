@@ -26,7 +26,6 @@ namespace UnityEngine
         public override string ToString() => name + " (" + GetType().FullName + ")";
         /// <summary>Deferred to the end of the frame, as in Unity.</summary>
         public static void Destroy(Object obj) => EngineLoop.ScheduleDestroy(obj);
-        public static void Destroy(Object obj, float delay) => EngineLoop.ScheduleDestroy(obj);
         public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
         public static T Instantiate<T>(T original) where T : Object => Cloner.Instantiate(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Cloner.Instantiate(original, parent, false);
@@ -236,6 +235,7 @@ namespace UnityEngine
                 position = world;
             }
             EngineLoop.HierarchyActiveChanged(gameObject, before);
+            if (this is RectTransform rect) EngineLoop.CheckDimensions(rect);
         }
         static float Div(float a, float b) => b == 0 ? a : a / b;
         public Transform Find(string path)

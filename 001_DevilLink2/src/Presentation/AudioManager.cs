@@ -327,8 +327,6 @@ namespace DevilLink2.Presentation
         }
         // Real time, so fades and voices keep running while Time.timeScale is 0.
         static double Now => Time.realtimeSinceStartupAsDouble;
-        public AudioSource MusicSource(int index) => music[index];
-        public AudioSource VoiceSource(int slot) => voices[slot];
 
         /// <summary>The other channel takes the clip and fades in; a null clip fades both out.</summary>
         public void SwitchMusic(AudioClip clip)
