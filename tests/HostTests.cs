@@ -29,6 +29,7 @@ namespace DevilLink2.Tests
             return output.ToString().Substring(start);
         }
         protected string Screen() => Do("screen");
+        protected void ToLobby(string save = null) { if (save != null) PrepareSave(save); Launch(); Do("click StartButton"); }
         protected void Relaunch() { Quit(); Launch(); }
         protected void Quit() { if (Host == null) return; Host.Quit(); Host = null; }
         protected BoardDemoBootstrap Bootstrap => UnityEngine.Object.FindObjectOfType<BoardDemoBootstrap>();
@@ -74,7 +75,7 @@ namespace DevilLink2.Tests
             Quit();
             string save = Path.Combine(SaveDir, "player.json");
             File.WriteAllText(save, File.ReadAllText(save).Replace("\"Coins\": 2000", "\"Coins\": 1234"));
-            Launch(); Do("click StartButton");
+            ToLobby();
             Assert.Contains("LobbyScreen/CoinsValue \"1,234\"", Screen());
         }
     }

@@ -7,7 +7,6 @@ namespace DevilLink2.Tests
 {
     public sealed class PlayTests : HostSession
     {
-        void ToLobby() { Launch(); Do("click StartButton"); }
         static string Text(string screen, string pathEnd) { var line = Line(screen, pathEnd); return line?.Substring(line.IndexOf('"')); }
         string[] TileNames() => Screen().Split('\n').Where(l => l.Contains("/BoardRoot/Tile_") && l.Contains("/Label ")).Select(l => l.Split(' ')[0].Split('/').Reverse().Skip(1).First()).ToArray();
 
@@ -98,7 +97,7 @@ namespace DevilLink2.Tests
             Do("click ResultScreen/Card/Face/Next");
             Assert.Contains("\"CLASSIC\\nLEVEL 2 / 20\"", Screen());
             Do("click DevilLink2GameplayScreen/Lobby");
-            Relaunch(); Do("click StartButton");
+            Quit(); ToLobby();
             string lobby = Screen();
             Assert.Contains("CoinsValue \"3,000\"", lobby);
             Assert.Contains("TicketsValue \"1\"", lobby);

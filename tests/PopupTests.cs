@@ -4,10 +4,9 @@ namespace DevilLink2.Tests
 {
     public sealed class PopupTests : HostSession
     {
-        void ToLobby(string save = null) { if (save != null) PrepareSave(save); Launch(); Do("click StartButton"); }
         /// <summary>Opens a pop-up and waits out its opening transition, as a player does.</summary>
         string Open(string entry) { Do("click " + entry); Do("wait 0.5"); return Screen(); }
-        string Lobby() { Relaunch(); Do("click StartButton"); return Screen(); }
+        string Lobby() { Quit(); ToLobby(); return Screen(); }
 
         [Fact]
         public void ShopSellsRefusesAndRecords()

@@ -42,7 +42,7 @@ namespace DevilLink2.Tests
         {
             PrepareSave("{ broken");
             File.WriteAllText(Primary + ".bak", "{\"SchemaVersion\":4,\"Coins\":3333}");
-            Launch(); Do("click StartButton");
+            ToLobby();
             Assert.Contains("CoinsValue \"3,333\"", Screen());
             Assert.Contains("\"Coins\": 3333", File.ReadAllText(Primary));
         }
@@ -50,7 +50,7 @@ namespace DevilLink2.Tests
         [Fact]
         public void BlockedSaveShowsTheBarRetriesAndSavesOnTap()
         {
-            Launch(); Do("click StartButton");
+            ToLobby();
             // Root ignores permissions, so a folder where the temporary save file goes blocks the write.
             string block = Primary + ".tmp";
             Directory.CreateDirectory(block);

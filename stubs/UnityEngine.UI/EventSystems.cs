@@ -69,17 +69,7 @@ namespace UnityEngine.EventSystems
             return "covered by " + string.Join("/", parts);
         }
         static bool Within(GameObject hit, GameObject target) => hit.transform.IsChildOf(target.transform) || target.transform.IsChildOf(hit.transform);
-        static bool Blocked(Transform t)
-        {
-            for (; t != null; t = t.parent)
-                foreach (var group in t.GetComponents<CanvasGroup>())
-                {
-                    if (!group.enabled) continue;
-                    if (!group.blocksRaycasts) return true;
-                    if (group.ignoreParentGroups) return false;
-                }
-            return false;
-        }
+        static bool Blocked(Transform t) => !CanvasGroup.Allow(t, g => g.blocksRaycasts);
         /// <summary>The topmost raycast target at point: later in the hierarchy draws above, a higher canvas sorting order above that.</summary>
         static GameObject TopAt(Vector2 point)
         {

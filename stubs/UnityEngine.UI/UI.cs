@@ -248,18 +248,7 @@ namespace UnityEngine.UI
         public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
         public bool interactable { get => m_Interactable; set { if (m_Interactable == value) return; m_Interactable = value; Refresh(); } }
         /// <summary>Honours every enabled CanvasGroup above, up to one that ignores its parents.</summary>
-        bool GroupsAllowInteraction()
-        {
-            for (var t = transform; t != null; t = t.parent)
-                foreach (var g in t.GetComponents<CanvasGroup>())
-                {
-                    if (!g.enabled) continue;
-                    if (!g.interactable) return false;
-                    if (g.ignoreParentGroups) return true;
-                }
-            return true;
-        }
-        public virtual bool IsInteractable() => m_Interactable && GroupsAllowInteraction();
+        public virtual bool IsInteractable() => m_Interactable && CanvasGroup.Allow(transform, g => g.interactable);
         protected SelectionState currentSelectionState => !IsInteractable() ? SelectionState.Disabled : pointerDown ? SelectionState.Pressed : pointerInside ? SelectionState.Highlighted : SelectionState.Normal;
         void Refresh() { if (isActiveAndEnabled) DoStateTransition(currentSelectionState, true); }
         protected override void OnCanvasGroupChanged() => Refresh();

@@ -101,6 +101,21 @@ namespace UnityEngine
         public bool interactable { get => m_Interactable; set { if (m_Interactable == value) return; m_Interactable = value; Notify(); } }
         public bool blocksRaycasts { get => m_BlocksRaycasts; set { if (m_BlocksRaycasts == value) return; m_BlocksRaycasts = value; Notify(); } }
         public bool ignoreParentGroups { get => m_IgnoreParentGroups; set { m_IgnoreParentGroups = value; Notify(); } }
+        /// <summary>
+        /// Whether every enabled group on t and above allows something, stopping after one that
+        /// ignores its parents.
+        /// </summary>
+        internal static bool Allow(Transform t, Func<CanvasGroup, bool> allows)
+        {
+            for (; t != null; t = t.parent)
+                foreach (var g in t.GetComponents<CanvasGroup>())
+                {
+                    if (!g.enabled) continue;
+                    if (!allows(g)) return false;
+                    if (g.ignoreParentGroups) return true;
+                }
+            return true;
+        }
         void Notify() { foreach (var s in GetComponentsInChildren<EventSystems.UIBehaviour>(true)) s.CanvasGroupChanged(); }
         void OnEnable() => Notify();
         void OnDisable() => Notify();

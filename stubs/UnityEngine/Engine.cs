@@ -128,9 +128,9 @@ namespace UnityEngine
             var live = Live();
             foreach (var b in live) if (b is MonoBehaviour && b.enableCalled && !b.started && !b.isDestroyed) { b.started = true; Send(b, "Start"); }
             foreach (var b in live) if (b.enableCalled && b.started && !b.isDestroyed) Send(b, "Update");
-            foreach (var b in Live()) if (b is MonoBehaviour m) foreach (var c in m.coroutines.ToArray()) if (c.Ready && c.lastFrame != Time.frameCount) c.Step();
+            foreach (var b in live) if (b is MonoBehaviour m && !b.isDestroyed) foreach (var c in m.coroutines.ToArray()) if (c.Ready && c.lastFrame != Time.frameCount) c.Step();
             AfterUpdate?.Invoke();
-            foreach (var b in Live()) if (b.enableCalled && b.started && !b.isDestroyed) Send(b, "LateUpdate");
+            foreach (var b in live) if (b.enableCalled && b.started && !b.isDestroyed) Send(b, "LateUpdate");
             Canvas.SendWillRenderCanvases();
             ProcessDestroys();
         }
