@@ -21,6 +21,8 @@ namespace DevilLink2.Tests
         public void FacebookEventsWaitForInitThenGoOutInOrder()
         {
             Launch();
+            // Data that is not JSON is skipped and does not stop the events queued after it.
+            Do("fb-event addtowishlist {bad");
             Do("fb-event addtocart {\"value\":2.5,\"currency\":\"USD\"}");
             Assert.Contains("Log: [AppRuntimes] Fb not initialized!!", log);
             Do("fb-event {\"value\":1}");
@@ -30,6 +32,7 @@ namespace DevilLink2.Tests
             Do("fb-event completeregistration {\"value\":1,\"currency\":\"EUR\"}");
             Do("fb-event purchased {\"value\":9.99,\"currency\":\"USD\"}");
             Do("fb-event level_up {}");
+            Do("fb-event level_up {");
             var sent = log.Where(l => l.Contains("[Facebook] event") || l.Contains("[Facebook] purchase")).ToList();
             Assert.Equal(new[] {
                 "Log: [Facebook] event fb_mobile_add_to_cart value=2.5 fb_currency=USD",

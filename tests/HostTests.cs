@@ -77,6 +77,11 @@ namespace DevilLink2.Tests
             File.WriteAllText(save, File.ReadAllText(save).Replace("\"Coins\": 2000", "\"Coins\": 1234"));
             ToLobby();
             Assert.Contains("LobbyScreen/CoinsValue \"1,234\"", Screen());
+            // An owned player handed over again with another bootstrap stays alive.
+            var manager = UnityEngine.Object.FindObjectOfType<DevilLink2.UI.UIManager>(); var player = DevilLink2.Persistence.SavedPlayer.CreateMemoryOnly();
+            manager.Initialize(player, Bootstrap, true);
+            manager.Initialize(player, new GameObject("OtherBootstrap").AddComponent<BoardDemoBootstrap>(), true);
+            player.UpdateProfile("Imp", "gem");
         }
     }
 }

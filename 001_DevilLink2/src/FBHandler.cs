@@ -134,7 +134,11 @@ public class FBHandler
 
     private static void OnLogEvent(string eventName, string data)
     {
-        JObject obj = JToken.Parse(data) as JObject;
+        // Empty or non-JSON data is skipped like data that is not an object, so it cannot end
+        // the flush of queued events.
+        JObject obj;
+        try { obj = string.IsNullOrWhiteSpace(data) ? null : JToken.Parse(data) as JObject; }
+        catch (Newtonsoft.Json.JsonReaderException) { obj = null; }
         if (obj == null)
         {
             return;

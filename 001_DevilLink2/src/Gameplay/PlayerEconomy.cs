@@ -185,7 +185,7 @@ namespace DevilLink2.Gameplay
             // State changes only after every check passes. Item rewards move no coins, so they add
             // no ledger entry but still update tickets and the processed set.
             if (transaction != null) Commit(transaction, newCoins, remainingTickets);
-            else { Inventory.Add(item.Value); SpinTickets = remainingTickets; processed.Add(id); }
+            else { for (int i = 0; i < operation.Reward.Amount; i++) Inventory.Add(item.Value); SpinTickets = remainingTickets; processed.Add(id); }
             Rewards.Commit(operation);
             string persistenceError = null;
             var handlers = PersistentStateChanged;

@@ -66,9 +66,9 @@ namespace DevilLink2.Presentation
             bool windowsStorage = Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor;
             SavedPlayer player = new SavedPlayer(new LocalSaveService(new FileSaveStorage(saveDirectory, windowsStorage)));
             // Ownership is set after the call because the overload resets it to false when it
-            // adopts a new player. If that call throws, the new player is disposed.
+            // adopts a new player. If that call throws, the new player is let go and disposed.
             try { InitializePersistent(mode, player); ownsSavedPlayer = true; }
-            catch { player.Dispose(); throw; }
+            catch { if (ReferenceEquals(savedPlayer, player)) { player.SaveFailed -= OnSaveFailed; savedPlayer = null; } player.Dispose(); throw; }
         }
         /// <summary>Starts a flow from the given player; a different player replaces the current one without being owned.</summary>
         public void InitializePersistent(GameMode mode, SavedPlayer player)

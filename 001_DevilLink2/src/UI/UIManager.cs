@@ -313,6 +313,8 @@ namespace DevilLink2.UI
             // The same pair again is a no-op. Otherwise the old handlers are removed first, so
             // nothing is subscribed twice.
             if (ReferenceEquals(player, savedPlayer) && bootstrap == boardBootstrap) return;
+            // The same player with another bootstrap stays alive: Cleanup must not dispose it.
+            if (ReferenceEquals(player, savedPlayer)) ownsPlayer = false;
             Cleanup();
             player = savedPlayer;
             bootstrap = boardBootstrap;
