@@ -46,17 +46,16 @@ namespace Il2CppSystem.Runtime.CompilerServices
 				// A native exception is rethrown here before the result is read, so a failing
 				// getter never returns a partial value.
 				Il2CppException.RaiseExceptionIfNecessary(exception);
-				IntPtr managedResult = methodResult;
 				Type result;
 				// A zero pointer maps to null instead of a wrapper; otherwise the pool supplies
 				// the managed object for that native pointer.
-				if (managedResult == IntPtr.Zero)
+				if (methodResult == IntPtr.Zero)
 				{
 					result = null;
 				}
 				else
 				{
-					result = Il2CppObjectPool.Get<Type>(managedResult);
+					result = Il2CppObjectPool.Get<Type>(methodResult);
 				}
 				return result;
 			}
