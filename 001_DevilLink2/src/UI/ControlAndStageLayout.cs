@@ -16,27 +16,27 @@ namespace DevilLink2.UI {
         /// </summary>
         public static GameplayControlsLayout Install(GameHUD hud,Button shop){ var existing=hud.GetComponent<GameplayControlsLayout>();if(existing)return existing;
             var c=hud.gameObject.AddComponent<GameplayControlsLayout>(); var lobby=hud.transform.Find("Lobby").GetComponent<Button>(); var lobbyText=lobby.GetComponentInChildren<Text>(true);
-            lobbyText.text="LOBBY"; UIBuilder.Place((RectTransform)lobby.transform,12,8,86,44); var lobbyArt=lobby.transform.Find("UI11BButton") as RectTransform;
+            lobbyText.text="LOBBY"; UIBuilder.Place((RectTransform)lobby.transform,12,8,86,44); var lobbyArt=lobby.transform.Find("ButtonArt") as RectTransform;
             if(lobbyArt)UIBuilder.Place(lobbyArt,9,0,68,40); IconOnly(lobby,lobbyText);
             var shoppingText=shop.GetComponentInChildren<Text>(true); Pair(shop,shoppingText,27,22,8,42); CardFace(shop);
             var pause=hud.PauseButton;UIBuilder.Place((RectTransform)pause.transform,332,8,86,44);var pauseText=pause.GetComponentInChildren<Text>(true);pauseText.text="PAUSE";
             pauseText.enabled=false;pauseText.fontSize=10;IconOnly(pause,pauseText);
             // The frame art is taken to be the sibling just before the mode label. It is restyled
-            // only when that sibling is named UI11BArt.
+            // only when that sibling is named PanelArt.
             c.sourceTitle=hud.ModeLabel;c.sourceTitle.enabled=false;var src=c.sourceTitle.rectTransform; var art=src.GetSiblingIndex()>0?src.parent.GetChild(src.GetSiblingIndex()-1) as RectTransform:null;
-            if(art&&art.name=="UI11BArt"){UIBuilder.Place(art,100,5,230,50);var img=art.GetComponent<Image>();if(img&&img.sprite&&img.sprite.border.sqrMagnitude>0){img.type=Image.Type.Sliced;img.preserveAspect=false;img.pixelsPerUnitMultiplier=5;}}
+            if(art&&art.name=="PanelArt"){UIBuilder.Place(art,100,5,230,50);var img=art.GetComponent<Image>();if(img&&img.sprite&&img.sprite.border.sqrMagnitude>0){img.type=Image.Type.Sliced;img.preserveAspect=false;img.pixelsPerUnitMultiplier=5;}}
             // Only the Text component of the source title is disabled, so these child labels still
             // render. Its text stays the source that Refresh reads.
             UIBuilder.Place(src,100,5,230,50); c.mode=UIBuilder.Label("ModeName",c.sourceTitle.transform,"",16,UIBuilder.LightGold,20,7,190,20,TextAnchor.MiddleCenter);
             c.level=UIBuilder.Label("LevelNumber",c.sourceTitle.transform,"",11,UIBuilder.Hex("D8C4A2"),20,29,190,15,TextAnchor.MiddleCenter);
             c.itemButtons=hud.ItemButtons;
             for(int i=0;i<3;i++){var b=hud.ItemButtons[i]; c.sourceItems[i]=b.GetComponentInChildren<Text>(true);c.sourceItems[i].enabled=false; CardFace(b);
-                var r=UIBuilder.Rect("IconRoot",b.transform,12,14,32,32);var icon=b.transform.Find("UI11BIcon");if(icon){icon.SetParent(r,false);Center((RectTransform)icon,32,32);c.itemIcons[i]=icon.GetComponent<Image>();}
+                var r=UIBuilder.Rect("IconRoot",b.transform,12,14,32,32);var icon=b.transform.Find("ButtonIcon");if(icon){icon.SetParent(r,false);Center((RectTransform)icon,32,32);c.itemIcons[i]=icon.GetComponent<Image>();}
                 var txt=UIBuilder.Rect("TextRoot",b.transform,54,8,60,44); c.names[i]=UIBuilder.Label("Label",txt,"",10,UIBuilder.Hex("D5C19E"),0,0,60,18,TextAnchor.MiddleCenter);
                 c.counts[i]=UIBuilder.Label("InventoryCount",txt,"",16,UIBuilder.LightGold,0,21,60,22,TextAnchor.MiddleCenter);
                 c.counts[i].resizeTextForBestFit=true;c.counts[i].resizeTextMinSize=10;c.counts[i].resizeTextMaxSize=16;}
             c.Refresh();return c;}
-        private static void CardFace(Button button){foreach(var n in new[]{"UI11BButton","UI11BButtonFace","ItemArtwork"}){var t=button.transform.Find(n);if(t){var g=t.GetComponent<Graphic>();if(g)g.enabled=false;}}
+        private static void CardFace(Button button){foreach(var n in new[]{"ButtonArt","ButtonFace","ItemArtwork"}){var t=button.transform.Find(n);if(t){var g=t.GetComponent<Graphic>();if(g)g.enabled=false;}}
             var gradient=button.GetComponent<UIGradient>();if(gradient)gradient.enabled=false;var shadow=button.GetComponent<Shadow>();if(shadow)shadow.enabled=false;
             // The root image stays invisible but keeps raycastTarget, so taps still reach the
             // button while the face below ignores them.
@@ -50,15 +50,15 @@ namespace DevilLink2.UI {
             face.color=face.sprite?Color.white:UIBuilder.Hex("281A34");face.raycastTarget=false;face.transform.SetAsFirstSibling();
             button.targetGraphic=face;button.transition=Selectable.Transition.ColorTint;var colors=button.colors;colors.highlightedColor=colors.selectedColor=colors.normalColor=Color.white;
             colors.pressedColor=new Color(.8f,.74f,.87f,1);colors.disabledColor=DisabledControlTint;colors.colorMultiplier=1;colors.fadeDuration=0;button.colors=colors;}
-        private static void IconOnly(Button button,Text label){label.enabled=false;foreach(var n in new[]{"UI11BButton","UI11BButtonFace","IconButtonFace"}){var t=button.transform.Find(n);if(t){var g=t.GetComponent<Graphic>();if(g)g.enabled=false;}}
+        private static void IconOnly(Button button,Text label){label.enabled=false;foreach(var n in new[]{"ButtonArt","ButtonFace","IconButtonFace"}){var t=button.transform.Find(n);if(t){var g=t.GetComponent<Graphic>();if(g)g.enabled=false;}}
             var gradient=button.GetComponent<UIGradient>();if(gradient)gradient.enabled=false;var image=button.GetComponent<Image>();image.color=Color.clear;image.raycastTarget=true;
             // Icon-only buttons give no tint feedback at all.
             var shadow=button.GetComponent<Shadow>();if(shadow)shadow.enabled=false;button.targetGraphic=image;button.transition=Selectable.Transition.None;
-            var icon=button.transform.Find("UI11BIcon") as RectTransform;if(icon){Center(icon,40,40);var image2=icon.GetComponent<Image>();image2.preserveAspect=true;image2.color=Color.white;image2.raycastTarget=false;}
+            var icon=button.transform.Find("ButtonIcon") as RectTransform;if(icon){Center(icon,40,40);var image2=icon.GetComponent<Image>();image2.preserveAspect=true;image2.color=Color.white;image2.raycastTarget=false;}
         }
         private static void Pair(Button b,Text label,float x,float iconSize,float gap,float textWidth){var root=UIBuilder.Rect("ControlContentRoot",b.transform,x,0,iconSize+gap+textWidth,((RectTransform)b.transform).rect.height);
             // Centres the icon vertically. On a 36-tall button a 22 icon sits at y = 7.
-            var icon=b.transform.Find("UI11BIcon");if(icon){icon.SetParent(root,false);UIBuilder.Place((RectTransform)icon,0,(root.rect.height-iconSize)/2,iconSize,iconSize);icon.GetComponent<Image>().preserveAspect=true;}
+            var icon=b.transform.Find("ButtonIcon");if(icon){icon.SetParent(root,false);UIBuilder.Place((RectTransform)icon,0,(root.rect.height-iconSize)/2,iconSize,iconSize);icon.GetComponent<Image>().preserveAspect=true;}
             label.transform.SetParent(root,false);UIBuilder.Place(label.rectTransform,iconSize+gap,0,textWidth,root.rect.height);label.alignment=TextAnchor.MiddleCenter;
         }
         private static void Center(RectTransform r,float w,float h){r.pivot=r.anchorMin=r.anchorMax=new Vector2(.5f,.5f);r.anchoredPosition=Vector2.zero;r.sizeDelta=new Vector2(w,h);}
@@ -155,7 +155,7 @@ namespace DevilLink2.UI {
         /// <summary>
         /// Old decorations are only deactivated, so nothing that references them is destroyed.
         /// </summary>
-        private static void Paint(RectTransform card,Sprite sprite){if(!card||card.Find("UnifiedGothicPanel"))return;ClearSurface(card);foreach(var old in new[]{"FunctionalFrame","Amethyst","UI11BArt"}){var t=card.Find(old);if(t)t.gameObject.SetActive(false);}
+        private static void Paint(RectTransform card,Sprite sprite){if(!card||card.Find("UnifiedGothicPanel"))return;ClearSurface(card);foreach(var old in new[]{"FunctionalFrame","Amethyst","PanelArt"}){var t=card.Find(old);if(t)t.gameObject.SetActive(false);}
             // After Functional has rewrapped a card, its Face sits under
             // ContentRoot/OriginalContent.
             var face=card.Find("Face");if(!face&&card.Find("ContentRoot"))face=card.Find("ContentRoot").Find("OriginalContent/Face");ClearSurface(face);

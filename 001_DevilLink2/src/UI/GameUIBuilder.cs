@@ -164,7 +164,7 @@ namespace DevilLink2.UI
         static void Decor(Transform target, Sprite sprite) {
             if (!target || !sprite) return;
             var r = (RectTransform)target;
-            var image = LobbyArtView.Picture("UI11BArt", target, sprite, 0, 0, r.rect.width, r.rect.height);
+            var image = LobbyArtView.Picture("PanelArt", target, sprite, 0, 0, r.rect.width, r.rect.height);
             image.rectTransform.anchorMin=Vector2.zero; image.rectTransform.anchorMax=Vector2.one;
             // First sibling so the art draws beneath every existing child of the target.
             image.rectTransform.offsetMin=image.rectTransform.offsetMax=Vector2.zero; image.transform.SetAsFirstSibling();
@@ -194,7 +194,7 @@ namespace DevilLink2.UI
             // With no Normal sprite, Skin takes its drawn-face branch, with no icon.
             if (!art.Normal) { Skin(button, art, null, 0); return; }
             var r = (RectTransform)button.transform;
-            var frame = UIBuilder.Rect("UI11BButton", button.transform, 0, 0, r.rect.width, r.rect.height).gameObject.AddComponent<DailyClaimImage>();
+            var frame = UIBuilder.Rect("ButtonArt", button.transform, 0, 0, r.rect.width, r.rect.height).gameObject.AddComponent<DailyClaimImage>();
             frame.sprite = art.Normal; frame.color = Color.white; frame.raycastTarget = false;
             frame.transform.SetAsFirstSibling();
             var gradient = button.GetComponent<UIGradient>(); if (gradient) gradient.enabled=false;
@@ -215,7 +215,7 @@ namespace DevilLink2.UI
             // while the pause button (48x36, 1.33) and the shop (126x36, 3.5) get drawn faces.
             if (art.Normal && aspect>=1.9f && aspect<=2.6f) {
                 var r = (RectTransform)button.transform;
-                var image = LobbyArtView.Picture("UI11BButton", button.transform, art.Normal, 0, 0, r.rect.width, r.rect.height);
+                var image = LobbyArtView.Picture("ButtonArt", button.transform, art.Normal, 0, 0, r.rect.width, r.rect.height);
                 image.transform.SetAsFirstSibling(); image.type = Image.Type.Simple;
                 image.preserveAspect=true; button.targetGraphic=image;
                 button.transition=Selectable.Transition.SpriteSwap;
@@ -229,12 +229,12 @@ namespace DevilLink2.UI
                 var r = (RectTransform)button.transform;
                 // The 1-px inset lets the recoloured gradient on the button show as a border
                 // around the face.
-                var face = UIBuilder.Fill("UI11BButtonFace",button.transform,UIBuilder.Hex("392047"),UIBuilder.Hex("180F29"),1,1,r.rect.width-2,r.rect.height-2,10);
+                var face = UIBuilder.Fill("ButtonFace",button.transform,UIBuilder.Hex("392047"),UIBuilder.Hex("180F29"),1,1,r.rect.width-2,r.rect.height-2,10);
                 face.transform.SetAsFirstSibling(); button.targetGraphic=face; button.transition=Selectable.Transition.ColorTint;
             }
             // The icon sits 8 px from the left edge, centred vertically: on a 60-px item button
             // with size 30 it starts at y 15.
-            if (icon) LobbyArtView.Picture("UI11BIcon", button.transform, icon, 8, ((RectTransform)button.transform).rect.height/2-size/2, size, size);
+            if (icon) LobbyArtView.Picture("ButtonIcon", button.transform, icon, 8, ((RectTransform)button.transform).rect.height/2-size/2, size, size);
             var text = button.GetComponentInChildren<Text>(true); if (text) { text.color=UIBuilder.LightGold; text.transform.SetAsLastSibling(); }
         }
     }

@@ -284,7 +284,7 @@ namespace DevilLink2.UI
 
         private static void ResizeFlowButton(RectTransform button, float width, float height)
         {
-            foreach (string n in new[] { "UI11BButtonFace", "UI11BButton", "Face" })
+            foreach (string n in new[] { "ButtonFace", "ButtonArt", "Face" })
             {
                 var face = button.Find(n) as RectTransform;
                 // Faces are inset 1 on each side, labels 8.
@@ -302,7 +302,7 @@ namespace DevilLink2.UI
         {
             var label = button.Find("Label") as RectTransform;
             if (label) UIBuilder.Place(label, 4, 0, width - 8, label.rect.height);
-            foreach (string n in new[] { "UI11BButtonFace", "Face" })
+            foreach (string n in new[] { "ButtonFace", "Face" })
             {
                 var face = button.Find(n) as RectTransform;
                 if (face) face.sizeDelta = new Vector2(width - 2, face.sizeDelta.y);
@@ -404,7 +404,7 @@ namespace DevilLink2.UI
             UIBuilder.Place(card, lastSafe.center.x - w * 0.5f - parent.rect.xMin,
                 parent.rect.yMax - lastSafe.center.y - centerHeight * 0.5f, w, neededHeight);
             header.Resize(w);
-            foreach (string n in new[] { "UnifiedGothicPanel", "UI11BArt" })
+            foreach (string n in new[] { "UnifiedGothicPanel", "PanelArt" })
             {
                 var artwork = card.Find(n) as RectTransform;
                 if (artwork && artwork.gameObject.activeSelf) UIBuilder.Place(artwork, 0, 0, w, neededHeight);
