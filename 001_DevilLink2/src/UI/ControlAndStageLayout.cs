@@ -54,7 +54,7 @@ namespace DevilLink2.UI {
             var gradient=button.GetComponent<UIGradient>();if(gradient)gradient.enabled=false;var image=button.GetComponent<Image>();image.color=Color.clear;image.raycastTarget=true;
             // Icon-only buttons give no tint feedback at all.
             var shadow=button.GetComponent<Shadow>();if(shadow)shadow.enabled=false;button.targetGraphic=image;button.transition=Selectable.Transition.None;
-            var icon=button.transform.Find("ButtonIcon") as RectTransform;if(icon){Center(icon,40,40);var image2=icon.GetComponent<Image>();image2.preserveAspect=true;image2.color=Color.white;image2.raycastTarget=false;}
+            var icon=button.transform.Find("ButtonIcon") as RectTransform;if(icon){Center(icon,40,40);var iconImage=icon.GetComponent<Image>();iconImage.preserveAspect=true;iconImage.color=Color.white;iconImage.raycastTarget=false;}
         }
         private static void Pair(Button b,Text label,float x,float iconSize,float gap,float textWidth){var root=UIBuilder.Rect("ControlContentRoot",b.transform,x,0,iconSize+gap+textWidth,((RectTransform)b.transform).rect.height);
             // Centres the icon vertically. On a 36-tall button a 22 icon sits at y = 7.

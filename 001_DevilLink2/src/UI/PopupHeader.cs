@@ -9,12 +9,12 @@ namespace DevilLink2.UI
         /// given others.
         /// </summary>
         public void Bind(Text source,Button button){if(bound)return;bound=true;title=source;close=button;
-            var text=(RectTransform)transform.Find("TitleText");var source0=text.GetComponent<Text>();source.transform.SetParent(text,false);
-            source.font=source0&&source0.font?source0.font:Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");source.fontSize=source0?source0.fontSize:20;
-            source.fontStyle=FontStyle.Bold;source.color=source0?source0.color:UIBuilder.LightGold;source.alignment=TextAnchor.MiddleCenter;
+            var text=(RectTransform)transform.Find("TitleText");var template=text.GetComponent<Text>();source.transform.SetParent(text,false);
+            source.font=template&&template.font?template.font:Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");source.fontSize=template?template.fontSize:20;
+            source.fontStyle=FontStyle.Bold;source.color=template?template.color:UIBuilder.LightGold;source.alignment=TextAnchor.MiddleCenter;
             // The template Text only lends its font, size and colour, then is hidden so the two do
             // not draw over each other.
-            if(source0)source0.enabled=false;source.resizeTextForBestFit=false;source.raycastTarget=false;
+            if(template)template.enabled=false;source.resizeTextForBestFit=false;source.raycastTarget=false;
             var ornament=transform.Find("TitleOrnament");var art=UIArtResources.Catalog;
             var gem=ornament.Find("CenterGem").GetComponent<Image>();if(!gem)gem=ornament.Find("CenterGem").gameObject.AddComponent<Image>();
             gem.sprite=art?art.PointerGem:null;gem.preserveAspect=true;gem.raycastTarget=false;if(!gem.sprite)gem.color=UIBuilder.Hex("B67CD3");
