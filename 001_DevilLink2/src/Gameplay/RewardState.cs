@@ -20,7 +20,7 @@ namespace DevilLink2.Gameplay
         public RewardState(int nextCheckInDay = 1, DateTime? lastCheckInDateUtc = null, DateTime? lastFreeSpinDateUtc = null, IEnumerable<RewardOperationRecord> operations = null)
         {
             // Check-in days run in a seven-day cycle, 1 through 7.
-            if (nextCheckInDay < 1 || nextCheckInDay > 7) throw new ArgumentOutOfRangeException("nextCheckInDay");
+            if (nextCheckInDay < 1 || nextCheckInDay > RewardCatalog.CheckInDays) throw new ArgumentOutOfRangeException("nextCheckInDay");
             NextCheckInDay = nextCheckInDay;
             LastCheckInDateUtc = Date(lastCheckInDateUtc);
             LastFreeSpinDateUtc = Date(lastFreeSpinDateUtc);
@@ -50,7 +50,7 @@ namespace DevilLink2.Gameplay
             {
                 LastCheckInDateUtc = record.TimestampUtc.UtcDateTime.Date;
                 // Record Number 7 wraps to day 1; Number 3 gives day 4.
-                NextCheckInDay = record.Number % 7 + 1;
+                NextCheckInDay = record.Number % RewardCatalog.CheckInDays + 1;
             }
             else if (!record.UsedTicket) LastFreeSpinDateUtc = record.TimestampUtc.UtcDateTime.Date;
         }

@@ -34,10 +34,10 @@ namespace DevilLink2.Persistence
             var latestCheckIn=records.Where(r=>r.Kind==RewardOperationKind.DailyCheckIn).OrderByDescending(r=>r.TimestampUtc).FirstOrDefault();
             var latestFreeSpin=records.Where(r=>r.Kind==RewardOperationKind.WheelSpin&&!r.UsedTicket).OrderByDescending(r=>r.TimestampUtc).FirstOrDefault();
             var checkInDate=DateValue(data.LastCheckInDateUtc); var freeSpinDate=DateValue(data.LastFreeSpinDateUtc);
-            if(data.NextCheckInDay<1||data.NextCheckInDay>7)data.NextCheckInDay=1;
+            if(data.NextCheckInDay<1||data.NextCheckInDay>RewardCatalog.CheckInDays)data.NextCheckInDay=1;
             // A check-in record dated on or after the stored date wins, so an equal date still
             // resets the cycle from the record; Number 7 gives day 1 and Number 3 gives day 4.
-            if(latestCheckIn!=null&&(!checkInDate.HasValue||latestCheckIn.TimestampUtc.UtcDateTime.Date>=checkInDate.Value)){checkInDate=latestCheckIn.TimestampUtc.UtcDateTime.Date;data.NextCheckInDay=latestCheckIn.Number%7+1;}
+            if(latestCheckIn!=null&&(!checkInDate.HasValue||latestCheckIn.TimestampUtc.UtcDateTime.Date>=checkInDate.Value)){checkInDate=latestCheckIn.TimestampUtc.UtcDateTime.Date;data.NextCheckInDay=latestCheckIn.Number%RewardCatalog.CheckInDays+1;}
             // Unlike check-in, only a strictly later date replaces the stored one. Spins paid with
             // a ticket never count.
             if(latestFreeSpin!=null&&(!freeSpinDate.HasValue||latestFreeSpin.TimestampUtc.UtcDateTime.Date>freeSpinDate.Value))freeSpinDate=latestFreeSpin.TimestampUtc.UtcDateTime.Date;

@@ -85,7 +85,7 @@ namespace DevilLink2.UI {
             var board=hud.GetComponentInChildren<DevilLink2.Presentation.BoardView>(true);if(!board)return;
             hud.gameObject.AddComponent<GameplayStageView>();
             var root=hud.transform;
-            var backdrop=Picture("GameplayBackdrop",root,"Backdrop",0,0,430,932,false);if(backdrop)backdrop.transform.SetAsFirstSibling();
+            var backdrop=Picture("GameplayBackdrop",root,"Backdrop",0,0,ScreenLayout.Width,ScreenLayout.Height,false);if(backdrop)backdrop.transform.SetAsFirstSibling();
             // Taking the board's sibling index pushes the board one step up, so the stage draws
             // just behind it. The board at (6, 226) leaves 2 on each side and 6 above and below
             // inside the stage.

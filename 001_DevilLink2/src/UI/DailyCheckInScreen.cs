@@ -81,7 +81,7 @@ namespace DevilLink2.UI
             // Day 1 with a blocked claim counts as a finished track: all seven cards show claimed
             // instead of day 1 as next.
             bool wholeClaimed = status.Day == 1 && (status.Status == RewardStatus.AlreadyClaimed || status.Status == RewardStatus.ClockRolledBack);
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < RewardCatalog.CheckInDays; i++)
             {
                 // Days before status.Day are claimed. Example: Day 3 gives days 1-2 claimed, day 3
                 // next, days 4-7 locked.
@@ -149,7 +149,7 @@ namespace DevilLink2.UI
         }
         public static DailyCheckInScreen Build(Transform parent)
         {
-            var root = UIBuilder.Rect("DailyCheckInScreen", parent, 0, 0, 430, 932);
+            var root = UIBuilder.Rect("DailyCheckInScreen", parent, 0, 0, ScreenLayout.Width, ScreenLayout.Height);
             root.gameObject.AddComponent<Image>().color = new Color(0f, 0f, 0f, .85f);
             var screen = root.gameObject.AddComponent<DailyCheckInScreen>();
             var card = UIBuilder.Fill("Card", root, UIBuilder.Gold, UIBuilder.Hex("A56600"), 20, 158, 390, 614, 18);
@@ -159,9 +159,9 @@ namespace DevilLink2.UI
             // Clicks are ignored while the screen is hidden.
             screen.CloseButton.onClick.AddListener(() => { if (screen.IsVisible) screen.CloseRequested?.Invoke(); });
             screen.ProgressLabel = UIBuilder.Label("Progress", face.transform, "", 14, UIBuilder.Gold, 14, 64, 358, 30);
-            screen.RewardLabels = new Text[7];
-            screen.StateLabels = new Text[7];
-            for (int i = 0; i < 7; i++)
+            screen.RewardLabels = new Text[RewardCatalog.CheckInDays];
+            screen.StateLabels = new Text[RewardCatalog.CheckInDays];
+            for (int i = 0; i < RewardCatalog.CheckInDays; i++)
             {
                 // Three cards per row, 122 apart. Day 7 sits alone on the third row at x=134.
                 // Example: i=4 gives x=136, y=220.

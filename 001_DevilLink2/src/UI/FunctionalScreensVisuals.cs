@@ -39,7 +39,7 @@ namespace DevilLink2.UI
             // Eight dividers spaced 45° apart cover the full 360°. The top pivot sits at the wheel
             // centre, so each 148-long line runs outward from the middle. Moving them to first
             // sibling keeps them under the icons and labels.
-            for(var i=0;i<8;i++){var wedge=UIBuilder.Rect("SectorDivider"+i,ui.Wheel.Wheel,0,0,1,148);wedge.anchorMin=wedge.anchorMax=new Vector2(.5f,.5f);wedge.pivot=new Vector2(.5f,1);wedge.anchoredPosition=Vector2.zero;wedge.localRotation=Quaternion.Euler(0,0,i*45);var wedgeImage=wedge.gameObject.AddComponent<Image>();wedgeImage.color=UIBuilder.Gold;wedgeImage.raycastTarget=false;wedge.SetAsFirstSibling();}
+            for(var i=0;i<RewardCatalog.WheelSectorCount;i++){var wedge=UIBuilder.Rect("SectorDivider"+i,ui.Wheel.Wheel,0,0,1,148);wedge.anchorMin=wedge.anchorMax=new Vector2(.5f,.5f);wedge.pivot=new Vector2(.5f,1);wedge.anchoredPosition=Vector2.zero;wedge.localRotation=Quaternion.Euler(0,0,i*45);var wedgeImage=wedge.gameObject.AddComponent<Image>();wedgeImage.color=UIBuilder.Gold;wedgeImage.raycastTarget=false;wedge.SetAsFirstSibling();}
             // Without the gameplay catalog, the icons and every follow-on decorator below are
             // skipped.
             if(!catalog)return;
@@ -55,7 +55,7 @@ namespace DevilLink2.UI
                 // on top of it.
                 button.GetComponentInChildren<Text>().transform.SetAsLastSibling();
             }
-            for(var i=0;i<7;i++){
+            for(var i=0;i<RewardCatalog.CheckInDays;i++){
                 var card=ui.Daily.RewardLabels[i].transform.parent;
                 DailyRewardCardVisuals.Install(card);
                 var day=card.Find("Day")as RectTransform;day.sizeDelta=new Vector2(106,24);UIBuilder.Place(ui.Daily.RewardLabels[i].rectTransform,4,62,106,20);UIBuilder.Place(ui.Daily.StateLabels[i].rectTransform,4,82,106,20);
@@ -67,7 +67,7 @@ namespace DevilLink2.UI
             // Both the icon and the label are centred on (150,150), since 134+16, 114+36 and
             // 138+12 all come to 150. Icons sit at radius 108 and labels at 74. Angle 0 is
             // straight up, and 90° puts the icon at x=242.
-            for(var i=0;i<8;i++){var reward=RewardCatalog.Wheel(i+1);var sprite=reward.Kind==RewardKind.Hint?catalog.Hint:reward.Kind==RewardKind.Shuffle?catalog.Shuffle:reward.Kind==RewardKind.Time?catalog.Time:(catalogArt?catalogArt.CoinIcon:null);var angle=LuckyWheelScreen.SectorAngle(i+1)*Mathf.Deg2Rad;LobbyArtView.Picture("SectorIcon"+(i+1),ui.Wheel.Wheel,sprite,134+Mathf.Sin(angle)*108,134-Mathf.Cos(angle)*108,32,32);UIBuilder.Place(ui.Wheel.SectorLabels[i].rectTransform,114+Mathf.Sin(angle)*74,138-Mathf.Cos(angle)*74,72,24);ui.Wheel.SectorLabels[i].fontSize=9;}
+            for(var i=0;i<RewardCatalog.WheelSectorCount;i++){var reward=RewardCatalog.Wheel(i+1);var sprite=reward.Kind==RewardKind.Hint?catalog.Hint:reward.Kind==RewardKind.Shuffle?catalog.Shuffle:reward.Kind==RewardKind.Time?catalog.Time:(catalogArt?catalogArt.CoinIcon:null);var angle=LuckyWheelScreen.SectorAngle(i+1)*Mathf.Deg2Rad;LobbyArtView.Picture("SectorIcon"+(i+1),ui.Wheel.Wheel,sprite,134+Mathf.Sin(angle)*108,134-Mathf.Cos(angle)*108,32,32);UIBuilder.Place(ui.Wheel.SectorLabels[i].rectTransform,114+Mathf.Sin(angle)*74,138-Mathf.Cos(angle)*74,72,24);ui.Wheel.SectorLabels[i].fontSize=9;}
             if(catalogArt){LobbyArtView.Picture("PointerGem",ui.Wheel.Wheel.parent,catalogArt.PointerGem,181,99,24,32);
                 AddTitleIcon(ui.Settings,catalogArt.SettingsIcon);AddTitleIcon(ui.Help,catalogArt.HelpIcon);}
             WheelVisualDesign.Install(ui.Wheel,catalog,catalogArt);WheelRewardPopup.Install(ui.Wheel,catalog,catalogArt);DailyButtonVisuals.Install(ui.Daily,catalog);ShopProductVisuals.Install(ui.Shop,catalogArt);ProfileOverviewView.Install(ui.Profile,catalogArt,catalog);SettingsControlsVisuals.Install(ui.Settings);HelpFaqVisuals.Install(ui.Help);GothicHeaderVisuals.Functional(ui);ShopRecordsView.Install(ui.Shop);WheelNativeRendering.Install(ui.Wheel);
@@ -89,7 +89,7 @@ namespace DevilLink2.UI
             UIBuilder.Place(screen.CloseButton.transform as RectTransform,288,10,46,44);UIBuilder.Place(screen.ProgressLabel.rectTransform,12,64,322,30);
             // Days 1–6 fill a 3-column grid with columns 118 apart and rows 112 apart. Day 7 sits
             // alone, centred in row 3 at y=332.
-            for(var i=0;i<7;i++){var reward=screen.RewardLabels[i].transform.parent as RectTransform;UIBuilder.Place(reward,i==6?118:i%3*118,108+i/3*112,110,104);}
+            for(var i=0;i<RewardCatalog.CheckInDays;i++){var reward=screen.RewardLabels[i].transform.parent as RectTransform;UIBuilder.Place(reward,i==6?118:i%3*118,108+i/3*112,110,104);}
             UIBuilder.Place(screen.BalanceLabel.rectTransform,12,450,322,36);UIBuilder.Place(screen.ClaimButton.transform as RectTransform,64,496,218,48);UIBuilder.Place(screen.FeedbackLabel.rectTransform,12,550,322,60);
         }
         private static void Frame(RectTransform card,Sprite sprite)

@@ -280,7 +280,7 @@ namespace DevilLink2.UI
             ComboStateLabel.text = score.IsInCombo ? "COMBO ACTIVE" : "READY";
             ComboStateLabel.color = score.IsInCombo ? UIBuilder.Hex("34E0FF") : UIBuilder.Muted;
             // SetFraction clamps to 0..1, so out-of-range values show as empty or full.
-            SetFraction(ComboFill, (float)(score.ComboRemainingTime / 4));
+            SetFraction(ComboFill, (float)(score.ComboRemainingTime / SessionScore.ComboWindowSeconds));
             PairsLabel.text = "PAIRS LEFT  " + (runtime.Session.Board.RemainingTileCount / 2);
             bool interactive = flow.State == GameFlowState.Running && !runtime.IsFinished && !runtime.Interaction.IsLocked;
             PauseButton.interactable = flow.State == GameFlowState.Running;
@@ -329,7 +329,7 @@ namespace DevilLink2.UI
             hintBoard = runtime.Session.Board;
             firstHint = hint.FirstId;
             secondHint = hint.SecondId;
-            hintUntil = visualClock.Seconds + 1.6;
+            hintUntil = visualClock.Seconds + HintInfo.DurationSeconds;
             view.FindTile(firstHint)?.SetHinted(true);
             view.FindTile(secondHint)?.SetHinted(true);
         }

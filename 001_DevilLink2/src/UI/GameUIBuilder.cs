@@ -62,7 +62,7 @@ namespace DevilLink2.UI
 
         static RectTransform Overlay(string name, Transform parent)
         {
-            var root = UIBuilder.Rect(name, parent, 0, 0, 430, 932); var image = root.gameObject.AddComponent<Image>();
+            var root = UIBuilder.Rect(name, parent, 0, 0, ScreenLayout.Width, ScreenLayout.Height); var image = root.gameObject.AddComponent<Image>();
             // Blocking raycasts keeps taps from reaching the board and controls beneath while the
             // overlay shows.
             image.color = new Color(0, 0, 0, .78f); image.raycastTarget = true; return root;

@@ -130,7 +130,7 @@ namespace DevilLink2.UI
         }
         private static RectTransform Overlay(Transform parent, string name)
         {
-            var root = UIBuilder.Rect(name, parent, 0, 0, 430, 932);
+            var root = UIBuilder.Rect(name, parent, 0, 0, ScreenLayout.Width, ScreenLayout.Height);
             // The full 430×932 area is dimmed to 85% black. The image also catches clicks meant
             // for whatever lies behind.
             root.gameObject.AddComponent<Image>().color = new Color(0, 0, 0, .85f); return root;

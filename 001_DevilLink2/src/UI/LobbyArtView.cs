@@ -38,11 +38,11 @@ namespace DevilLink2.UI
             if (art.Background)
             {
                 // The mask clips the enveloping background to the 430x932 layout.
-                RectTransform viewport = UIBuilder.Rect("LobbyArtworkViewport", root, 0f, 0f, 430f, 932f);
+                RectTransform viewport = UIBuilder.Rect("LobbyArtworkViewport", root, 0f, 0f, ScreenLayout.Width, ScreenLayout.Height);
                 viewport.gameObject.AddComponent<RectMask2D>();
                 // Sibling index 1 draws it above the first child and beneath every later child.
                 viewport.SetSiblingIndex(1);
-                Background = Picture("Castle", viewport, art.Background, 0f, 0f, 430f, 932f);
+                Background = Picture("Castle", viewport, art.Background, 0f, 0f, ScreenLayout.Width, ScreenLayout.Height);
                 // A centred pivot splits the overflow evenly on both sides.
                 Background.rectTransform.pivot = new Vector2(0.5f, 0.5f);
                 AspectRatioFitter fitter = Background.gameObject.AddComponent<AspectRatioFitter>();
@@ -67,7 +67,7 @@ namespace DevilLink2.UI
             }
             // Both the TopHUD and the screen's labels and buttons are looked up by name and
             // dereferenced without checks, so these children and components must exist.
-            UIBuilder.Place((RectTransform)root.Find("TopHUD"), 0f, 0f, 430f, 56f);
+            UIBuilder.Place((RectTransform)root.Find("TopHUD"), 0f, 0f, ScreenLayout.Width, ScreenLayout.HudHeight);
             Transform bar = root.Find("TopHUD");
             UIGradient barGradient = bar.GetComponent<UIGradient>();
             if (barGradient)

@@ -42,7 +42,7 @@ namespace DevilLink2.UI
         /// </summary>
         public static float SectorAngle(int sector)
         {
-            if (sector < 1 || sector > 8) throw new ArgumentOutOfRangeException("sector");
+            if (sector < 1 || sector > RewardCatalog.WheelSectorCount) throw new ArgumentOutOfRangeException("sector");
             return (sector - 1) * 45.0f + 22.5f;
         }
 
@@ -205,7 +205,7 @@ namespace DevilLink2.UI
 
         public static LuckyWheelScreen Build(Transform parent)
         {
-            RectTransform root = UIBuilder.Rect("LuckyWheelScreen", parent, 0, 0, 430, 932);
+            RectTransform root = UIBuilder.Rect("LuckyWheelScreen", parent, 0, 0, ScreenLayout.Width, ScreenLayout.Height);
             var scrim = root.gameObject.AddComponent<Image>();
             scrim.color = new Color(0, 0, 0, 0.85f);
             LuckyWheelScreen screen = root.gameObject.AddComponent<LuckyWheelScreen>();
@@ -226,8 +226,8 @@ namespace DevilLink2.UI
             screen.Wheel.gameObject.AddComponent<CanvasRenderer>();
             WheelGraphic graphic = screen.Wheel.gameObject.AddComponent<WheelGraphic>();
             graphic.raycastTarget = false;
-            screen.SectorLabels = new Text[8];
-            for (int i = 0; i < 8; i++)
+            screen.SectorLabels = new Text[RewardCatalog.WheelSectorCount];
+            for (int i = 0; i < RewardCatalog.WheelSectorCount; i++)
             {
                 float theta = SectorAngle(i + 1) * Mathf.Deg2Rad;
                 // Labels sit on a radius of 100 around the wheel centre (150, 150), offset by half
@@ -248,7 +248,7 @@ namespace DevilLink2.UI
 
             // The result panel covers the whole screen and is a sibling of the card, not a child
             // of it.
-            screen.ResultPanel = UIBuilder.Rect("RewardResult", root, 0, 0, 430, 932).gameObject;
+            screen.ResultPanel = UIBuilder.Rect("RewardResult", root, 0, 0, ScreenLayout.Width, ScreenLayout.Height).gameObject;
             var resultScrim = screen.ResultPanel.AddComponent<Image>();
             resultScrim.color = new Color(0, 0, 0, 0.85f);
             RoundedPanel resultCard = UIBuilder.Fill("RewardCard", screen.ResultPanel.transform, UIBuilder.Panel, UIBuilder.Hex("302747"), 45, 325, 340, 282, 18);

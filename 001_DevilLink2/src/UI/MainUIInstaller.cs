@@ -220,7 +220,7 @@ namespace DevilLink2.UI
             var frame = bootstrap.transform.Find("SafeArea/PortraitFrame") as RectTransform;
             if (!frame) { Debug.LogError("Save recovery requires the existing PortraitFrame: " + error); return; }
             Debug.LogWarning("DevilLink2 save unavailable: " + error.Message);
-            RectTransform overlay = UIBuilder.Rect("SaveRecovery", frame, 0, 0, 430, 932);
+            RectTransform overlay = UIBuilder.Rect("SaveRecovery", frame, 0, 0, ScreenLayout.Width, ScreenLayout.Height);
             var scrim = overlay.gameObject.AddComponent<Image>();
             scrim.color = new Color(0.04f, 0.015f, 0.07f, 0.96f);
             RoundedPanel card = UIBuilder.Fill("RecoveryCard", overlay, UIBuilder.Hex("291333"), UIBuilder.Hex("150D20"), 35, 280, 360, 360, 18);

@@ -144,7 +144,7 @@ namespace DevilLink2.UI
 
         public static ProfileScreen Build(Transform parent)
         {
-            var root = UIBuilder.Rect("ProfileScreen", parent, 0, 0, 430, 932);
+            var root = UIBuilder.Rect("ProfileScreen", parent, 0, 0, ScreenLayout.Width, ScreenLayout.Height);
             root.gameObject.AddComponent<Image>().color = new Color(0, 0, 0, .85f);
             var screen = root.gameObject.AddComponent<ProfileScreen>();
             var card = UIBuilder.Fill("Border", root, UIBuilder.Gold, UIBuilder.Hex("A56600"), 20, 126, 390, 680, 18);
@@ -209,7 +209,7 @@ namespace DevilLink2.UI
 
         private static GameObject Overlay(Transform parent, string name)
         {
-            var rect = UIBuilder.Rect(name, parent, 0, 0, 430, 932);
+            var rect = UIBuilder.Rect(name, parent, 0, 0, ScreenLayout.Width, ScreenLayout.Height);
             // A full-screen Image that blocks clicks on the profile card beneath while a panel is
             // open.
             rect.gameObject.AddComponent<Image>().color = new Color(0, 0, 0, .9f);

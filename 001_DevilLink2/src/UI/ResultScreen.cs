@@ -62,7 +62,7 @@ namespace DevilLink2.UI
             NextButton.gameObject.SetActive( victory );
             // Level 20 gets replay wording instead of next.
             NextButton.GetComponentInChildren<Text>( true ).text =
-                result.LevelNumber == 20 ?
+                result.LevelNumber == LevelCatalog.LevelsPerMode ?
                 "REPLAY LEVEL 20" : "NEXT LEVEL";
             // Moves the screen after its siblings so it draws over them.
             transform.SetAsLastSibling();

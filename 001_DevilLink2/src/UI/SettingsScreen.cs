@@ -355,7 +355,7 @@ namespace DevilLink2.UI
         {
             // Covers the whole 430 x 932 area with an 85% black image, which dims and catches
             // input meant for what lies behind it.
-            var root = UIBuilder.Rect(name, parent, 0, 0, 430, 932);
+            var root = UIBuilder.Rect(name, parent, 0, 0, ScreenLayout.Width, ScreenLayout.Height);
             root.gameObject.AddComponent<Image>().color = new Color(0, 0, 0, .85f);
             return root;
         }

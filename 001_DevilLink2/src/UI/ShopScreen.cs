@@ -130,7 +130,7 @@ namespace DevilLink2.UI
 
         public static ShopScreen Build(Transform parent)
         {
-            RectTransform root = UIBuilder.Rect("ShopScreen", parent, 0f, 0f, 430f, 932f);
+            RectTransform root = UIBuilder.Rect("ShopScreen", parent, 0f, 0f, ScreenLayout.Width, ScreenLayout.Height);
             // The scrim takes pointer hits, so UI behind the shop gets no clicks while it is
             // shown.
             Image scrim = root.gameObject.AddComponent<Image>(); scrim.color = new Color(0f, 0f, 0f, .85f); scrim.raycastTarget = true;

@@ -19,7 +19,6 @@ public sealed partial class StartScreenVisuals : MonoBehaviour {
  float clock, portalDiameter;
  Vector2 portalCenter;
  bool ready;
- const float DesignWidth = 430f;
  /// <summary>
  /// Fractions of a 1448×1086 image, e.g. x = 48/1448 ≈ 0.033 and width = 1352/1448 ≈ 0.934.
  /// </summary>
@@ -31,18 +30,18 @@ public sealed partial class StartScreenVisuals : MonoBehaviour {
  /// end, so Animate and the Unity callbacks do nothing while fields are still unassigned.
  /// </summary>
  public static StartScreen Build(RectTransform parent, LobbyArtCatalog art) {
-  var root = UIBuilder.Rect("StartScreen", parent, 0f, 0f, DesignWidth, 932f);
+  var root = UIBuilder.Rect("StartScreen", parent, 0f, 0f, ScreenLayout.Width, ScreenLayout.Height);
   // Anchor and pivot are fixed before any component is added.
   root.pivot = root.anchorMin = root.anchorMax = new Vector2(0.5f, 0.5f);
   root.anchoredPosition = Vector2.zero;
   var screen = root.gameObject.AddComponent<StartScreen>();
   var visuals = root.gameObject.AddComponent<StartScreenVisuals>();
   visuals.screen = screen; visuals.root = root;
-  var viewport = UIBuilder.Rect("CastleViewport", root, 0f, 0f, DesignWidth, 932f);
+  var viewport = UIBuilder.Rect("CastleViewport", root, 0f, 0f, ScreenLayout.Width, ScreenLayout.Height);
   Stretch(viewport);
   viewport.gameObject.AddComponent<RectMask2D>();
   var backdrop = SpriteImage("BackgroundSlot", viewport, art ? art.Background : null,
-   0f, 0f, DesignWidth, 932f);
+   0f, 0f, ScreenLayout.Width, ScreenLayout.Height);
   // EnvelopeParent keeps the art's aspect while covering the viewport, and the viewport's
   // RectMask2D clips the overflow. A 1080×1920 sprite gives a ratio of 0.5625.
   if (backdrop.sprite) {
@@ -56,7 +55,7 @@ public sealed partial class StartScreenVisuals : MonoBehaviour {
    backdrop.color = UIBuilder.Hex("24112F");
   }
   var shade = SpriteImage("AtmosphereShade", root,
-   Resources.Load<Sprite>("StartScreenArt/Start_Vignette"), 0f, 0f, DesignWidth, 932f);
+   Resources.Load<Sprite>("StartScreenArt/Start_Vignette"), 0f, 0f, ScreenLayout.Width, ScreenLayout.Height);
   Stretch(shade.rectTransform); shade.preserveAspect = false;
   var startLogo = SpriteImage("StartLogo", root, art ? art.Logo : null,
    40f, 40f, 350f, 166f);
@@ -205,7 +204,7 @@ public sealed partial class StartScreenVisuals : MonoBehaviour {
   lastBounds = bounds;
   // The stage shrinks uniformly when the bounds are smaller than the 430 × 932 design, and keeps
   // its authored centre 9 units below the middle of the bounds.
-  float scale = Mathf.Min(1f, Mathf.Min(bounds.width / DesignWidth, bounds.height / 932f));
+  float scale = Mathf.Min(1f, Mathf.Min(bounds.width / ScreenLayout.Width, bounds.height / ScreenLayout.Height));
   Vector2 middle = root.InverseTransformPoint(root.parent.TransformPoint(bounds.center));
   float width = 340f * scale, height = 430f * scale;
   Center(portal, middle.x - root.rect.xMin, root.rect.yMax - middle.y + 9f * scale, width, height);

@@ -25,7 +25,7 @@ namespace DevilLink2.UI
             // returned and nothing is added again.
             if(existing)return existing.GetComponent<UIManager>();
 
-            RectTransform root=Rect(RootName,frame,0,0,430,932);
+            RectTransform root=Rect(RootName,frame,0,0,ScreenLayout.Width,ScreenLayout.Height);
             // Anchors and pivot sit at the centre, so UIFitLayout's uniform scale shrinks or grows
             // the 430 x 932 design about the frame's middle.
             root.pivot=root.anchorMax=root.anchorMin=new Vector2(.5f,.5f);root.anchoredPosition=Vector2.zero;
@@ -38,7 +38,7 @@ namespace DevilLink2.UI
             RectTransform game=frame.Find("DevilLink2GameplayScreen") as RectTransform;
             if(!game)
             {
-                game=Rect("DevilLink2GameplayScreen",frame,0,0,430,932);
+                game=Rect("DevilLink2GameplayScreen",frame,0,0,ScreenLayout.Width,ScreenLayout.Height);
                 game.pivot=game.anchorMax=game.anchorMin=new Vector2(.5f,.5f);game.anchoredPosition=Vector2.zero;
                 game.gameObject.AddComponent<UIFitLayout>().Apply();
             }
@@ -80,10 +80,10 @@ namespace DevilLink2.UI
 
         static LobbyScreen Lobby(RectTransform parent,LobbyArtCatalog art)
         {
-            RectTransform lobby=Rect("LobbyScreen",parent,0,0,430,932);
+            RectTransform lobby=Rect("LobbyScreen",parent,0,0,ScreenLayout.Width,ScreenLayout.Height);
             LobbyScreen screen=lobby.gameObject.AddComponent<LobbyScreen>();
-            Fill("Background",lobby,Hex("0D1220"),Navy,0,0,430,932,0);
-            Fill("TopHUD",lobby,Hex("131C2E"),Hex("0D1220"),0,0,430,56,0);
+            Fill("Background",lobby,Hex("0D1220"),Navy,0,0,ScreenLayout.Width,ScreenLayout.Height,0);
+            Fill("TopHUD",lobby,Hex("131C2E"),Hex("0D1220"),0,0,ScreenLayout.Width,ScreenLayout.HudHeight,0);
             Fill("AvatarBorder",lobby,Gold,Hex("A56600"),14,9,38,38,19);
             Fill("AvatarPlaceholder",lobby,Hex("3A2C60"),Hex("151B2E"),16,11,34,34,17);
             Label("AvatarMark",lobby,"?",23,LightGold,16,11,34,34);
@@ -342,7 +342,7 @@ namespace DevilLink2.UI
         {
             var rect=transform as RectTransform;if(!rect)return;
             var parent=transform.parent as RectTransform;if(!parent)return;
-            rect.sizeDelta=new Vector2(430,932);
+            rect.sizeDelta=new Vector2(ScreenLayout.Width,ScreenLayout.Height);
             transform.localScale=Vector3.one*ScreenLayout.FitScale(parent.rect.width,parent.rect.height);
         }
     }

@@ -1,3 +1,4 @@
+using DevilLink2.Gameplay;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -50,7 +51,7 @@ namespace DevilLink2.UI
             }
             // Eight 45° sectors start at the top and run clockwise, alternating between two
             // shades.
-            for (int group = 0; group < 8; group++)
+            for (int group = 0; group < RewardCatalog.WheelSectorCount; group++)
             {
                 Color shade = UIBuilder.Hex(group % 2 == 0 ? "60305D" : "38244F");
                 float[] radii = { 0, .28f, .48f, .68f, .82f, .925f };

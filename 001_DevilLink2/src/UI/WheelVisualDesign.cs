@@ -46,7 +46,7 @@ namespace DevilLink2.UI
             // WheelRadius is half the 320 wheel size. After the pivot moves to the centre, this
             // shift makes the wheel spin about its own middle.
             screen.Wheel.anchoredPosition += new Vector2(WheelRadius, -WheelRadius);
-            for (int index = 0; index < 8; index++)
+            for (int index = 0; index < RewardCatalog.WheelSectorCount; index++)
             {
                 // Rewards and sector angles are numbered from 1, hence index + 1.
                 RewardDefinition reward = RewardCatalog.Wheel(index + 1);
@@ -275,7 +275,7 @@ namespace DevilLink2.UI
                 lastSettledAngle = angle;
                 lastFacingResult = screen.LastResult;
                 correctionElapsed = 0.0f;
-                for (int index = 0; index < 8; index++)
+                for (int index = 0; index < RewardCatalog.WheelSectorCount; index++)
                 {
                     RectTransform label = screen.SectorLabels[index].rectTransform;
                     // Starts from the label's current rotation, so an interrupted correction
@@ -306,7 +306,7 @@ namespace DevilLink2.UI
         void ApplyTextFacing(float progress)
         {
             // LerpAngle takes the shorter way, so 350 to 0 turns forward 10 degrees.
-            for (int index = 0; index < 8; index++)
+            for (int index = 0; index < RewardCatalog.WheelSectorCount; index++)
                 screen.SectorLabels[index].rectTransform.localRotation = Quaternion.Euler(0.0f, 0.0f,
                     Mathf.LerpAngle(correctionFrom[index], correctionTo[index], progress));
         }
